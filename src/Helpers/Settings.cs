@@ -1,0 +1,8 @@
+namespace Inject.Helpers
+{
+    class Settings
+    {
+        //Default constructor.
+        public Settings() { }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Inject.Particles.Framework
+{
+    class SplineSettings
+    {
+        public SplineSettings() { }
+
+    }
+}
