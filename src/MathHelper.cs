@@ -8,6 +8,19 @@ namespace Inject
     {
         public static Random Rnd = new Random();
 
+        public const float TwoPi = (float)(Math.PI * 2.0);
+        public const float PiOver2 = (float)(Math.PI / 2.0);
+
+        public static float Min(float value1, float value2)
+        {
+            return Math.Min(value1, value2);
+        }
+
+        public static float Max(float value1, float value2)
+        {
+            return Math.Max(value1, value2);
+        }
+
         public static Color RndColor()
         {
             return new Color((float)Rnd.NextDouble(), (float)Rnd.NextDouble(), (float)Rnd.NextDouble());

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using SKNMDL;
+using sknmdl;
 
 namespace Inject
 {
@@ -583,11 +583,11 @@ namespace Inject
                                 
                 for(int i = 0; i < m_aSplineWaypoints.Count; i++)
                 {
-                    List<VeinPart> vp = m_veinMan.GetVeinPart(m_aSplineWaypoints[i]).getTwins();
+                    List<VeinPart> twins = m_veinMan.GetVeinPart(m_aSplineWaypoints[i]).getTwins();
 
                     // When a part's first twin is already on the path, that part's father is
                     // removed from the waypoints.
-                    if (vp.Count > 0 && m_aSplineWaypoints.Contains(vp[0].getID()))
+                    if (twins.Count > 0 && m_aSplineWaypoints.Contains(twins[0].getID()))
                     {
                         m_aSplineWaypoints.Remove(m_veinMan.GetVeinPart(m_aSplineWaypoints[i]).getFatherID());
                     }

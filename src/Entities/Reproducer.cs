@@ -2,7 +2,7 @@ using System;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 
-using Skinning;
+using sknmdl;
 
 namespace Inject.Entities
 {

@@ -3,16 +3,8 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using Inject.Particles.Functions;
-using Inject.Particles.Controllers;
-using Inject.Particles.Renderer;
-using Inject.Particles.Functions.Utilities;
-using Inject.Particles.Functions.Velocity;
-using Inject.Particles.Functions.Spawn;
-using Inject.Particles.Functions.Material;
 using Microsoft.Xna.Framework.Content;
 using Inject.Particles.Framework;
-using Range = Inject.Particles.Functions.Utilities.Range;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 
 namespace Inject.Particles
