@@ -28,7 +28,7 @@ namespace Microsoft.Xna.Framework
     public class Game : IDisposable
     {
         /// <summary>One frame of game time: 1/60 s, whatever the machine's speed.</summary>
-        public static readonly TimeSpan FrameTime = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
+        public static readonly TimeSpan FrameTime = TimeSpan.FromTicks((TimeSpan.TicksPerSecond + 30) / 60);
 
         private readonly GameTime m_gameTime = new GameTime();
         private bool m_bExit;

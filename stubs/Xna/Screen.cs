@@ -41,6 +41,8 @@ namespace Microsoft.Xna.Framework
         {
             Keyboard.Held.Clear();
             Mouse.Left = Mouse.Right = false;
+            Mouse.MoveTo(0, 0);
+            Mouse.BeginFrame();
             s_current.Clear();
             s_last.Clear();
             s_sounds.Clear();
