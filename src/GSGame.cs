@@ -455,6 +455,7 @@ namespace Inject
                 if (m_bF[3] == false)
                 {
                     m_bUseBilinear = !m_bUseBilinear;
+                    SetFilters();
                 }
                 m_bF[3] = true;
             }
@@ -479,6 +480,7 @@ namespace Inject
                         m_bUseMagNear = true;
                         m_bUseMagBilinear = false;
                     }
+                    SetFilters();
                 }
                 m_bF[4] = true;
             }

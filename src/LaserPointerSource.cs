@@ -185,13 +185,13 @@ namespace Inject
                 Vector3 vLine = m_vTarget + vToDir * 30f + vNewDir * Math.Min(1f, 1.1f - m_fTargetingPercentage);
                 vLine += m_veinMan.ComputeOffset(ref vLine, gameTime);
 
-                // Beams are cut at the first vein wall hit along the line; -1 means no hit.
+                // Beams are cut at the first vein wall hit along the line; 0 means no hit.
                 float fDistance = m_owner.VeinPart.TestHitDistanceRecursive(ref m_vSource, ref vLine, m_owner.getU(), iArray, fArray, out num, true, false, m_owner);
 
                 Vector3 vLength = (vLine - m_vSource);
                 vLength.Normalize();
 
-                if (fDistance > -1f && m_target != null)
+                if (fDistance > 0f && m_target != null)
                 {
                     Vector3 vTarget = m_vSource + vLength * (fDistance);
                     

@@ -218,7 +218,7 @@ namespace Inject
             {
                 case 0: return (deadend1.Valves[valve1ID].Open == 0);
                 case 1: return (slime1.Valves[valve2ID].Open == 0);
-                case 2: return (slime2.Valves[valve2ID].Open == 0);
+                case 2: return (slime2.Valves[valve3ID].Open == 0);
             }
             return false;
         }

@@ -5,28 +5,47 @@ namespace Inject.Tests
 {
     /// <summary>
     /// Runs the game as a player would: new Core().Run() on a command script, returning what the
-    /// stand-in printed.
+    /// stand-in printed. A script line "# act" (a comment to the stand-in) calls the test's action
+    /// with the running game, between frames.
     /// </summary>
     public static class GameScript
     {
-        public static string Run(string script)
+        /// <summary>The script that skips the intro and chooses "Inject" on the menu.</summary>
+        public const string StartGame = "hold Enter 0.05\nwait 0.3\nhold Enter 0.05\nwait 0.05\n";
+
+        private class ScriptReader : StringReader
         {
-            Core core;
-            return Run(script, out core);
+            private readonly Action<Core> m_action;
+            public Core Core;
+
+            public ScriptReader(string script, Action<Core> action)
+                : base(script)
+            {
+                m_action = action;
+            }
+
+            public override string ReadLine()
+            {
+                string line = base.ReadLine();
+                if (line != null && line.Trim() == "# act")
+                    m_action(Core);
+                return line;
+            }
         }
 
-        public static string Run(string script, out Core core)
+        public static string Run(string script, Action<Core> action = null)
         {
             TextReader oldIn = Console.In;
             TextWriter oldOut = Console.Out;
             StringWriter output = new StringWriter();
+            ScriptReader reader = new ScriptReader(script, action);
             try
             {
-                Console.SetIn(new StringReader(script));
+                Console.SetIn(reader);
                 Console.SetOut(output);
-                using (core = new Core())
+                using (reader.Core = new Core())
                 {
-                    core.Run();
+                    reader.Core.Run();
                 }
             }
             finally
@@ -36,9 +55,6 @@ namespace Inject.Tests
             }
             return output.ToString();
         }
-
-        /// <summary>The script that skips the intro and chooses "Inject" on the menu.</summary>
-        public const string StartGame = "hold Enter 0.05\nwait 0.3\nhold Enter 0.05\nwait 0.05\n";
 
         /// <summary>The screens that `show` printed, one string each.</summary>
         public static string[] Screens(string output)

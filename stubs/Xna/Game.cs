@@ -72,7 +72,6 @@ namespace Microsoft.Xna.Framework
             m_gameTime.ElapsedRealTime = FrameTime;
             m_gameTime.TotalGameTime += FrameTime;
             m_gameTime.TotalRealTime += FrameTime;
-            Input.Mouse.BeginFrame();
             Update(m_gameTime);
             Screen.BeginFrame(m_iFrame, m_gameTime.TotalGameTime);
             Draw(m_gameTime);

@@ -83,29 +83,17 @@ namespace Microsoft.Xna.Framework.Input
     {
         internal static int X, Y;
         internal static bool Left, Right;
-        private static int s_iNextX, s_iNextY;
-
-        /// <summary>A move, by command or SetPosition, is seen from the next frame on.</summary>
-        internal static void MoveTo(int x, int y)
-        {
-            s_iNextX = x;
-            s_iNextY = y;
-        }
-
-        internal static void BeginFrame()
-        {
-            X = s_iNextX;
-            Y = s_iNextY;
-        }
 
         public static MouseState GetState()
         {
             return new MouseState(X, Y, Left ? ButtonState.Pressed : ButtonState.Released, Right ? ButtonState.Pressed : ButtonState.Released);
         }
 
+        /// <summary>The next GetState sees the new position.</summary>
         public static void SetPosition(int x, int y)
         {
-            MoveTo(x, y);
+            X = x;
+            Y = y;
         }
     }
 

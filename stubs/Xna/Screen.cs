@@ -41,8 +41,7 @@ namespace Microsoft.Xna.Framework
         {
             Keyboard.Held.Clear();
             Mouse.Left = Mouse.Right = false;
-            Mouse.MoveTo(0, 0);
-            Mouse.BeginFrame();
+            Mouse.SetPosition(0, 0);
             s_current.Clear();
             s_last.Clear();
             s_sounds.Clear();
@@ -69,7 +68,7 @@ namespace Microsoft.Xna.Framework
                 case "mouse":
                     if (words.Length != 3 || !int.TryParse(words[1], out x) || !int.TryParse(words[2], out y))
                         break;
-                    Mouse.MoveTo(x, y);
+                    Mouse.SetPosition(x, y);
                     return true;
                 case "hold":
                     if (words.Length != 3 || !TryFloat(words[2], out seconds))
