@@ -664,7 +664,7 @@ namespace Inject
                         {
                             float fHeight = m_veinMan.getHeight(m_iSpline, m_u);
                             Vector3 line = vCenterF - gradUp;
-                            Vector3? hitPlane = MathHelper.lineHitsPlane(vCenterF, line, gradF, vCenterT);
+                            Vector3? hitPlane = MathHelper.lineHitsPlane(vCenterF, line, gradT, vCenterT);
                             float distanceToH = Vector3.Distance(vCenterF, hitPlane.Value);
                             // This is the angle at which the seam plane cuts the circle of radius
                             // fHeight. It is then mirrored into the half of the circle that holds

@@ -207,7 +207,7 @@ namespace Inject
                         // remove particle if it's the first one
                         if (i == m_iFirstActive)
                         {
-                            while (
+                            while (m_iFirstActive != m_iLastActive &&
                                 m_aParticles[m_iFirstActive].Timer.X > m_aParticles[m_iFirstActive].Timer.Y)
                             {
                                 m_iFirstActive++;
@@ -244,7 +244,7 @@ namespace Inject
                         // remove particle if it's the first one
                         if (i == m_iFirstActive)
                         {
-                            while (
+                            while (m_iFirstActive != m_iLastActive &&
                                 m_aParticles[m_iFirstActive].Timer.X > m_aParticles[m_iFirstActive].Timer.Y)
                             {
                                 m_iFirstActive++;
@@ -271,7 +271,7 @@ namespace Inject
                         // remove particle if it's the first one
                         if (i == m_iFirstActive)
                         {
-                            while (
+                            while (m_iFirstActive != m_iLastActive &&
                                 m_aParticles[m_iFirstActive].Timer.X > m_aParticles[m_iFirstActive].Timer.Y)
                             {
                                 m_iFirstActive++;

@@ -39,6 +39,8 @@ namespace Inject.Tests
             TextWriter oldOut = Console.Out;
             StringWriter output = new StringWriter();
             ScriptReader reader = new ScriptReader(script, action);
+            // The same random numbers each run, so that the same enemies spawn.
+            MathHelper.Rnd = new Random(7);
             try
             {
                 Console.SetIn(reader);
@@ -54,6 +56,28 @@ namespace Inject.Tests
                 Console.SetOut(oldOut);
             }
             return output.ToString();
+        }
+
+        /// <summary>
+        /// Leaves the player alone in the veins with one new enemy a little ahead of it, on the
+        /// player's vein part and angle.
+        /// </summary>
+        public static Entity SpawnAloneAhead(Core core, EntityType eType, float u)
+        {
+            EntityManager entities = core.Game.EntityManager;
+            Player player = core.Game.Player;
+            Entity[] all = entities.GetEntities();
+            for (int i = 0; i < all.Length; i++)
+            {
+                if (all[i] == null || all[i] == player)
+                    continue;
+                all[i].VeinPart.Entities.Remove(all[i]);
+                foreach (EntityGroup group in entities.Groups)
+                    if (group.Entities != null)
+                        group.Entities.Remove(all[i]);
+                all[i] = null;
+            }
+            return all[entities.Spawn(eType, player.getSpline(), u, player.getAngle(), true)];
         }
 
         /// <summary>The screens that `show` printed, one string each.</summary>

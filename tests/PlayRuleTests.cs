@@ -33,14 +33,9 @@ namespace Inject.Tests
                 EntityManager entities = core.Game.EntityManager;
                 Player player = core.Game.Player;
                 Entity[] all = entities.GetEntities();
-                for (int i = 0; i < all.Length; i++)
-                    if (all[i] != player)
-                        all[i] = null;
-
-                float a = player.getAngle();
-                Entity behind = all[entities.Spawn(EntityType.ImmuneCell, 0, 0.05f, a, true)];
-                Entity cell = all[entities.Spawn(EntityType.RedBloodCell, 0, 0.6f, a, true)];
-                Entity immune = all[entities.Spawn(EntityType.ImmuneCell, 0, 0.6f, a, true)];
+                Entity behind = GameScript.SpawnAloneAhead(core, EntityType.ImmuneCell, 0.05f);
+                Entity cell = all[entities.Spawn(EntityType.RedBloodCell, 0, 0.6f, player.getAngle(), true)];
+                Entity immune = all[entities.Spawn(EntityType.ImmuneCell, 0, 0.6f, player.getAngle(), true)];
 
                 Assert.Same(immune, entities.getNextEntity(player, null, -3, 3, 40.0f, 3.0f, 0.0f, 1.0f));
                 Assert.Same(cell, entities.getNextEntity(player, immune, -10.0f, 10.0f, 20.0f, 5.0f, 0.3f, 1.0f));
