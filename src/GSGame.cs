@@ -828,7 +828,7 @@ namespace Inject
                     m_fBombTimer -= (float)gameTime.ElapsedGameTime.TotalSeconds;
                     string message = "Time until detonation:";
                     string minutes = ((int)(m_fBombTimer / 60)).ToString();
-                    string seconds = (m_fBombTimer - ((int)(m_fBombTimer / 60) * 60)).ToString("0.000");
+                    string seconds = (m_fBombTimer - ((int)(m_fBombTimer / 60) * 60)).ToString("00.000");
                     m_spriteBatch.DrawString(Fnt.font, message, new Vector2(Core.RESX / 2, 100), new Color(1, pulse, 0), 0, Fnt.font.MeasureString(message) / 2, 0.1f, SpriteEffects.None, 0);
                     m_spriteBatch.DrawString(Fnt.led, minutes + ":" + seconds, new Vector2(Core.RESX / 2, 140), new Color(1, pulse, 0), 0, Fnt.led.MeasureString(m_fBombTimer.ToString("0.000")) / 2, 0.8f, SpriteEffects.None, 0);
                 }
