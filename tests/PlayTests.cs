@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -55,15 +56,25 @@ namespace Inject.Tests
         }
 
         [Fact]
-        public void SpaceLocksOnAndShowsTheTargetReadout()
+        public void SpaceLocksOnAndShowsTheTargetReadoutAndQAndECycle()
         {
-            Entity target = null;
-            string output = GameScript.Run(GameScript.StartGame + "hold W 4\nhold Space 0.5\nshow\n# act\n", core =>
+            List<Entity> targets = new List<Entity>();
+            string output = GameScript.Run(GameScript.StartGame + "# act\nhold Space 0.5\nshow\n# act\nhold Space+Q 0.05\nhold Space 0.05\n# act\nhold Space+E 0.05\nhold Space 0.05\n# act\n", core =>
             {
-                target = core.Game.Player.getTarget();
-                Assert.Equal(target, core.Game.Player.LaserPointerSource.Target);
+                Player player = core.Game.Player;
+                if (targets.Count == 0 && player.getTarget() == null)
+                {
+                    GameScript.SpawnAloneAhead(core, EntityType.RedBloodCell, 0.6f);
+                    core.Game.EntityManager.Spawn(EntityType.RedBloodCell, 1, 0.1f, player.getAngle() + 1f, true);
+                    core.Game.EntityManager.Spawn(EntityType.RedBloodCell, 0, 0.9f, player.getAngle() - 1.5f, true);
+                    return;
+                }
+                targets.Add(player.getTarget());
+                Assert.Equal(player.getTarget(), player.LaserPointerSource.Target);
             });
-            Assert.NotNull(target);
+            // Locked on, then Q and E each step to another of the three cells.
+            Assert.Equal(3, new HashSet<Entity>(targets).Count);
+            Assert.DoesNotContain(null, targets);
             Assert.Contains("text \"HP: 100%\\n IS HAPPY\"", output);
             Assert.Contains("Sounds\\laserHum", output);
         }
