@@ -28,7 +28,7 @@ namespace Inject.Tests
 
         private static Keyframe Key(int iBone, double fSeconds, float fY)
         {
-            return new Keyframe { Bone = iBone, Time = TimeSpan.FromSeconds(fSeconds), Transform = Matrix.CreateTranslation(0, fY, 0) };
+            return new Keyframe { Bone = iBone, Time = TimeSpan.FromSeconds(fSeconds), Transform = Matrix.CreateTranslation(new Vector3(0, fY, 0)) };
         }
 
         /// <summary>Two bones, the second a child of the first, and a 1 s clip that moves the first bone to y = 0, 1, 2, 3 at each quarter second.</summary>
@@ -43,7 +43,7 @@ namespace Inject.Tests
             {
                 AnimationClips = new Dictionary<string, AnimationClip> { { "Clip", clip } },
                 BindPose = new List<Matrix> { Matrix.Identity, Matrix.Identity },
-                InverseBindPose = new List<Matrix> { Matrix.Identity, Matrix.CreateTranslation(0, -10, 0) },
+                InverseBindPose = new List<Matrix> { Matrix.Identity, Matrix.CreateTranslation(new Vector3(0, -10, 0)) },
                 SkeletonHierarchy = new List<int> { -1, 0 }
             };
             AnimationPlayer player = new AnimationPlayer(data);
@@ -79,7 +79,7 @@ namespace Inject.Tests
         {
             AnimationClip clip;
             AnimationPlayer player = NewPlayer(out clip);
-            player.Update(TimeSpan.FromSeconds(0.5), true, Matrix.CreateTranslation(100, 0, 0), false, 1f);
+            player.Update(TimeSpan.FromSeconds(0.5), true, Matrix.CreateTranslation(new Vector3(100, 0, 0)), false, 1f);
             Matrix[] skin = player.SkinTransforms;
             Assert.Equal(new Vector3(100, 2, 0), skin[0].Translation);
             // Bone 1 sits 10 above bone 0, and its inverse bind pose takes those 10 back off.

@@ -88,10 +88,10 @@ namespace Inject.Tests
                 Vector3 vNow = core.Game.Player.Pos;
                 if (vPos == Vector3.Zero)
                     vPos = vNow;
-                else if (vPos != new Vector3(-1))
+                else if (vPos != new Vector3(-1, -1, -1))
                 {
                     Assert.Equal(vPos, vNow);
-                    vPos = new Vector3(-1);
+                    vPos = new Vector3(-1, -1, -1);
                 }
                 else
                     Assert.NotEqual(vPos, vNow);

@@ -50,40 +50,29 @@ namespace Microsoft.Xna.Framework.Audio
 
         public Cue GetCue(string name) { return new Cue(name); }
 
-        public void PlayCue(string name) { GetCue(name).Play(); }
-
         public void Dispose() { }
     }
 
     public class Cue : IDisposable
     {
-        private SoundState m_state = SoundState.Stopped;
-
         internal Cue(string name)
         {
             Name = name;
         }
 
         public string Name { get; private set; }
-        public bool IsPlaying { get { return m_state == SoundState.Playing; } }
-        public bool IsStopped { get { return m_state == SoundState.Stopped; } }
-        public bool IsPaused { get { return m_state == SoundState.Paused; } }
 
         public void Play()
         {
-            m_state = SoundState.Playing;
             Screen.Music = this;
         }
 
         public void Stop(AudioStopOptions options)
         {
-            m_state = SoundState.Stopped;
             if (Screen.Music == this)
                 Screen.Music = null;
         }
 
-        public void Pause() { m_state = SoundState.Paused; }
-        public void Resume() { m_state = SoundState.Playing; }
         public void Dispose() { }
     }
 
@@ -114,16 +103,10 @@ namespace Microsoft.Xna.Framework.Audio
 
         public SoundEffect SoundEffect { get; private set; }
         public float Volume { get; set; }
-        public float Pitch { get; set; }
-        public float Pan { get; set; }
         public bool IsLooped { get; set; }
         public SoundState State { get; private set; }
 
-        public void Play() { State = SoundState.Playing; Screen.Sound(SoundEffect.Name); }
         public void Stop() { State = SoundState.Stopped; }
-        public void Stop(bool immediate) { State = SoundState.Stopped; }
-        public void Pause() { State = SoundState.Paused; }
-        public void Resume() { State = SoundState.Playing; }
         public void Dispose() { State = SoundState.Stopped; }
     }
 }

@@ -22,7 +22,6 @@ namespace Microsoft.Xna.Framework
         public TimeSpan ElapsedRealTime { get; internal set; }
         public TimeSpan TotalGameTime { get; internal set; }
         public TimeSpan ElapsedGameTime { get; internal set; }
-        public bool IsRunningSlowly { get { return false; } }
     }
 
     public class Game : IDisposable
@@ -47,10 +46,6 @@ namespace Microsoft.Xna.Framework
         public bool IsMouseVisible { get; set; }
         public bool IsFixedTimeStep { get; set; }
         public TimeSpan TargetElapsedTime { get; set; }
-        public bool IsActive { get { return true; } }
-
-        /// <summary>The frames run so far.</summary>
-        public int FrameCount { get { return m_iFrame; } }
 
         /// <summary>Runs the game on the commands read from standard input.</summary>
         public void Run()
@@ -116,7 +111,6 @@ namespace Microsoft.Xna.Framework
 
         public Game Game { get; private set; }
         public bool Enabled { get; set; }
-        public int UpdateOrder { get; set; }
 
         public virtual void Initialize() { }
         public virtual void Update(GameTime gameTime) { }
@@ -139,7 +133,6 @@ namespace Microsoft.Xna.Framework
 
         public GraphicsDevice GraphicsDevice { get { return Game.GraphicsDevice; } }
         public bool Visible { get; set; }
-        public int DrawOrder { get; set; }
 
         public override void Initialize()
         {
@@ -191,8 +184,6 @@ namespace Microsoft.Xna.Framework
         public bool IsFullScreen { get; set; }
         public bool SynchronizeWithVerticalRetrace { get; set; }
         public GraphicsDevice GraphicsDevice { get { return m_game.GraphicsDevice; } }
-
-        public void ApplyChanges() { }
 
         /// <summary>Builds the device from the preferred settings, raising PreparingDeviceSettings first.</summary>
         internal void CreateDevice()

@@ -59,10 +59,8 @@ namespace Microsoft.Xna.Framework.Graphics
         public static Color Black { get { return new Color(0, 0, 0); } }
         public static Color Red { get { return new Color(255, 0, 0); } }
         public static Color Green { get { return new Color(0, 128, 0); } }
-        public static Color Blue { get { return new Color(0, 0, 255); } }
         public static Color Yellow { get { return new Color(255, 255, 0); } }
         public static Color DarkRed { get { return new Color(139, 0, 0); } }
-        public static Color TransparentBlack { get { return new Color(0, 0, 0, 0); } }
 
         public static bool operator ==(Color a, Color b) { return a.m_r == b.m_r && a.m_g == b.m_g && a.m_b == b.m_b && a.m_a == b.m_a; }
         public static bool operator !=(Color a, Color b) { return !(a == b); }
@@ -89,10 +87,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public int Y;
         public int Width;
         public int Height;
-        public float MinDepth;
-        public float MaxDepth;
-
-        public float AspectRatio { get { return Height == 0 ? 0 : (float)Width / Height; } }
     }
 
     public class DisplayMode
@@ -162,7 +156,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public GraphicsDevice(PresentationParameters pp)
         {
             PresentationParameters = pp;
-            Viewport = new Viewport { Width = pp.BackBufferWidth, Height = pp.BackBufferHeight, MaxDepth = 1 };
+            Viewport = new Viewport { Width = pp.BackBufferWidth, Height = pp.BackBufferHeight };
             RenderState = new RenderState { DepthBufferEnable = true, DepthBufferWriteEnable = true, CullMode = CullMode.CullCounterClockwiseFace, FillMode = FillMode.Solid, SourceBlend = Blend.One, DestinationBlend = Blend.Zero, BlendFactor = Color.White };
             SamplerStates = new SamplerStateCollection();
             Vertices = new VertexStreamCollection();
@@ -181,12 +175,10 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Clear(Color color) { }
         public void Clear(ClearOptions options, Color color, float depth, int stencil) { }
         public void SetRenderTarget(int index, RenderTarget2D target) { }
-        public void Present() { }
         public void DrawUserPrimitives<T>(PrimitiveType type, T[] vertices, int offset, int count) where T : struct { }
         public void DrawUserIndexedPrimitives<T>(PrimitiveType type, T[] vertices, int vertexOffset, int numVertices, int[] indices, int indexOffset, int primitiveCount) where T : struct { }
         public void DrawUserIndexedPrimitives<T>(PrimitiveType type, T[] vertices, int vertexOffset, int numVertices, short[] indices, int indexOffset, int primitiveCount) where T : struct { }
         public void DrawIndexedPrimitives(PrimitiveType type, int baseVertex, int minVertexIndex, int numVertices, int startIndex, int primitiveCount) { }
-        public void DrawPrimitives(PrimitiveType type, int startVertex, int primitiveCount) { }
     }
 
     #endregion
@@ -221,7 +213,6 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public VertexElement[] Elements { get; private set; }
-        public VertexElement[] GetVertexElements() { return Elements; }
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -392,7 +383,6 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public int LineSpacing { get; set; }
-        public float Spacing { get; set; }
 
         public Vector2 MeasureString(string text)
         {
@@ -480,8 +470,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public string Name { get; private set; }
 
-        public void SetValue(bool value) { m_value = value; }
-        public void SetValue(int value) { m_value = value; }
         public void SetValue(float value) { m_value = value; }
         public void SetValue(Vector2 value) { m_value = value; }
         public void SetValue(Vector3 value) { m_value = value; }
@@ -491,12 +479,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public void SetValue(Texture value) { m_value = value; }
 
         public float GetValueSingle() { return m_value is float ? (float)m_value : 0f; }
-        public bool GetValueBoolean() { return m_value is bool && (bool)m_value; }
-        public Vector3 GetValueVector3() { return m_value is Vector3 ? (Vector3)m_value : Vector3.Zero; }
-        public Vector4 GetValueVector4() { return m_value is Vector4 ? (Vector4)m_value : Vector4.Zero; }
-        public Matrix GetValueMatrix() { return m_value is Matrix ? (Matrix)m_value : Matrix.Identity; }
-        public Matrix[] GetValueMatrixArray(int count) { return m_value as Matrix[]; }
-        public Texture GetValueTexture2D() { return m_value as Texture; }
     }
 
     public class EffectParameterCollection
@@ -595,7 +577,6 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public Matrix Transform { get; set; }
-        public ModelBone Parent { get; set; }
     }
 
     public class ModelMeshPart

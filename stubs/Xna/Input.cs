@@ -37,12 +37,7 @@ namespace Microsoft.Xna.Framework.Input
 
         public bool IsKeyUp(Keys key) { return !IsKeyDown(key); }
 
-        public Keys[] GetPressedKeys() { return m_aKeys ?? new Keys[0]; }
-
-        public KeyState this[Keys key] { get { return IsKeyDown(key) ? KeyState.Down : KeyState.Up; } }
     }
-
-    public enum KeyState { Up, Down }
 
     public static class Keyboard
     {
@@ -75,8 +70,6 @@ namespace Microsoft.Xna.Framework.Input
         public int Y { get { return m_iY; } }
         public ButtonState LeftButton { get { return m_left; } }
         public ButtonState RightButton { get { return m_right; } }
-        public ButtonState MiddleButton { get { return ButtonState.Released; } }
-        public int ScrollWheelValue { get { return 0; } }
     }
 
     public static class Mouse
@@ -102,12 +95,10 @@ namespace Microsoft.Xna.Framework.Input
         public ButtonState A { get { return ButtonState.Released; } }
         public ButtonState B { get { return ButtonState.Released; } }
         public ButtonState X { get { return ButtonState.Released; } }
-        public ButtonState Y { get { return ButtonState.Released; } }
         public ButtonState Back { get { return ButtonState.Released; } }
         public ButtonState Start { get { return ButtonState.Released; } }
         public ButtonState LeftShoulder { get { return ButtonState.Released; } }
         public ButtonState RightShoulder { get { return ButtonState.Released; } }
-        public ButtonState LeftStick { get { return ButtonState.Released; } }
         public ButtonState RightStick { get { return ButtonState.Released; } }
     }
 
@@ -133,13 +124,10 @@ namespace Microsoft.Xna.Framework.Input
 
     public struct GamePadState
     {
-        public bool IsConnected { get { return false; } }
         public GamePadButtons Buttons { get { return new GamePadButtons(); } }
         public GamePadDPad DPad { get { return new GamePadDPad(); } }
         public GamePadThumbSticks ThumbSticks { get { return new GamePadThumbSticks(); } }
         public GamePadTriggers Triggers { get { return new GamePadTriggers(); } }
-        public bool IsButtonDown(Buttons button) { return false; }
-        public bool IsButtonUp(Buttons button) { return true; }
     }
 
     public static class GamePad

@@ -13,30 +13,18 @@ namespace Microsoft.Xna.Framework
         public float Y;
 
         public Vector2(float x, float y) { X = x; Y = y; }
-        public Vector2(float value) { X = value; Y = value; }
 
         public static Vector2 Zero { get { return new Vector2(0, 0); } }
-        public static Vector2 One { get { return new Vector2(1, 1); } }
-        public static Vector2 UnitX { get { return new Vector2(1, 0); } }
-        public static Vector2 UnitY { get { return new Vector2(0, 1); } }
 
         public float Length() { return (float)Math.Sqrt(X * X + Y * Y); }
-        public float LengthSquared() { return X * X + Y * Y; }
         public void Normalize() { float l = Length(); X /= l; Y /= l; }
-        public static Vector2 Normalize(Vector2 v) { v.Normalize(); return v; }
-        public static float Dot(Vector2 a, Vector2 b) { return a.X * b.X + a.Y * b.Y; }
-        public static float Distance(Vector2 a, Vector2 b) { return (a - b).Length(); }
-        public static float DistanceSquared(Vector2 a, Vector2 b) { return (a - b).LengthSquared(); }
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { return a + (b - a) * t; }
 
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
         public static Vector2 operator -(Vector2 a) { return new Vector2(-a.X, -a.Y); }
-        public static Vector2 operator *(Vector2 a, Vector2 b) { return new Vector2(a.X * b.X, a.Y * b.Y); }
         public static Vector2 operator *(Vector2 a, float s) { return new Vector2(a.X * s, a.Y * s); }
         public static Vector2 operator *(float s, Vector2 a) { return new Vector2(a.X * s, a.Y * s); }
         public static Vector2 operator /(Vector2 a, float s) { return new Vector2(a.X / s, a.Y / s); }
-        public static Vector2 operator /(Vector2 a, Vector2 b) { return new Vector2(a.X / b.X, a.Y / b.Y); }
         public static bool operator ==(Vector2 a, Vector2 b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
         public bool Equals(Vector2 other) { return this == other; }
@@ -52,18 +40,10 @@ namespace Microsoft.Xna.Framework
         public float Z;
 
         public Vector3(float x, float y, float z) { X = x; Y = y; Z = z; }
-        public Vector3(float value) { X = value; Y = value; Z = value; }
-        public Vector3(Vector2 v, float z) { X = v.X; Y = v.Y; Z = z; }
 
         public static Vector3 Zero { get { return new Vector3(0, 0, 0); } }
-        public static Vector3 One { get { return new Vector3(1, 1, 1); } }
-        public static Vector3 UnitX { get { return new Vector3(1, 0, 0); } }
-        public static Vector3 UnitY { get { return new Vector3(0, 1, 0); } }
-        public static Vector3 UnitZ { get { return new Vector3(0, 0, 1); } }
         public static Vector3 Up { get { return new Vector3(0, 1, 0); } }
-        public static Vector3 Down { get { return new Vector3(0, -1, 0); } }
         public static Vector3 Right { get { return new Vector3(1, 0, 0); } }
-        public static Vector3 Left { get { return new Vector3(-1, 0, 0); } }
         public static Vector3 Forward { get { return new Vector3(0, 0, -1); } }
         public static Vector3 Backward { get { return new Vector3(0, 0, 1); } }
 
@@ -85,9 +65,6 @@ namespace Microsoft.Xna.Framework
             t = t < 0 ? 0 : (t > 1 ? 1 : t);
             return Lerp(a, b, t * t * (3 - 2 * t));
         }
-        public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z)); }
-        public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z)); }
-        public static Vector3 Negate(Vector3 v) { return -v; }
         public static Vector3 Transform(Vector3 v, Matrix m)
         {
             return new Vector3(
@@ -99,13 +76,6 @@ namespace Microsoft.Xna.Framework
         {
             result = Transform(v, m);
         }
-        public static Vector3 TransformNormal(Vector3 v, Matrix m)
-        {
-            return new Vector3(
-                v.X * m.M11 + v.Y * m.M21 + v.Z * m.M31,
-                v.X * m.M12 + v.Y * m.M22 + v.Z * m.M32,
-                v.X * m.M13 + v.Y * m.M23 + v.Z * m.M33);
-        }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
@@ -114,7 +84,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator *(Vector3 a, float s) { return new Vector3(a.X * s, a.Y * s, a.Z * s); }
         public static Vector3 operator *(float s, Vector3 a) { return new Vector3(a.X * s, a.Y * s, a.Z * s); }
         public static Vector3 operator /(Vector3 a, float s) { return new Vector3(a.X / s, a.Y / s, a.Z / s); }
-        public static Vector3 operator /(Vector3 a, Vector3 b) { return new Vector3(a.X / b.X, a.Y / b.Y, a.Z / b.Z); }
         public static bool operator ==(Vector3 a, Vector3 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z; }
         public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
         public bool Equals(Vector3 other) { return this == other; }
@@ -132,15 +101,10 @@ namespace Microsoft.Xna.Framework
 
         public Vector4(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
         public Vector4(Vector3 v, float w) { X = v.X; Y = v.Y; Z = v.Z; W = w; }
-        public Vector4(float value) { X = value; Y = value; Z = value; W = value; }
 
         public static Vector4 Zero { get { return new Vector4(0, 0, 0, 0); } }
         public static Vector4 One { get { return new Vector4(1, 1, 1, 1); } }
 
-        public float Length() { return (float)Math.Sqrt(LengthSquared()); }
-        public float LengthSquared() { return X * X + Y * Y + Z * Z + W * W; }
-        public void Normalize() { float l = Length(); X /= l; Y /= l; Z /= l; W /= l; }
-        public static Vector4 Lerp(Vector4 a, Vector4 b, float t) { return a + (b - a) * t; }
         public static Vector4 Transform(Vector4 v, Matrix m)
         {
             return new Vector4(
@@ -154,7 +118,6 @@ namespace Microsoft.Xna.Framework
         public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W); }
         public static Vector4 operator -(Vector4 a, Vector4 b) { return new Vector4(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W); }
         public static Vector4 operator -(Vector4 a) { return new Vector4(-a.X, -a.Y, -a.Z, -a.W); }
-        public static Vector4 operator *(Vector4 a, Vector4 b) { return new Vector4(a.X * b.X, a.Y * b.Y, a.Z * b.Z, a.W * b.W); }
         public static Vector4 operator *(Vector4 a, float s) { return new Vector4(a.X * s, a.Y * s, a.Z * s, a.W * s); }
         public static Vector4 operator *(float s, Vector4 a) { return a * s; }
         public static Vector4 operator /(Vector4 a, float s) { return new Vector4(a.X / s, a.Y / s, a.Z / s, a.W / s); }
@@ -217,12 +180,8 @@ namespace Microsoft.Xna.Framework
         public Vector3 Forward { get { return -Backward; } set { Backward = -value; } }
 
         public static Matrix CreateTranslation(Vector3 p) { return From(N.Matrix4x4.CreateTranslation(ToNumerics(p))); }
-        public static Matrix CreateTranslation(float x, float y, float z) { return From(N.Matrix4x4.CreateTranslation(x, y, z)); }
         public static Matrix CreateScale(float s) { return From(N.Matrix4x4.CreateScale(s)); }
-        public static Matrix CreateScale(Vector3 s) { return From(N.Matrix4x4.CreateScale(ToNumerics(s))); }
         public static Matrix CreateScale(float x, float y, float z) { return From(N.Matrix4x4.CreateScale(x, y, z)); }
-        public static Matrix CreateRotationX(float a) { return From(N.Matrix4x4.CreateRotationX(a)); }
-        public static Matrix CreateRotationY(float a) { return From(N.Matrix4x4.CreateRotationY(a)); }
         public static Matrix CreateRotationZ(float a) { return From(N.Matrix4x4.CreateRotationZ(a)); }
         public static Matrix CreateFromAxisAngle(Vector3 axis, float a) { return From(N.Matrix4x4.CreateFromAxisAngle(ToNumerics(axis), a)); }
         public static Matrix CreateFromYawPitchRoll(float yaw, float pitch, float roll) { return From(N.Matrix4x4.CreateFromYawPitchRoll(yaw, pitch, roll)); }
@@ -234,36 +193,13 @@ namespace Microsoft.Xna.Framework
         {
             return From(N.Matrix4x4.CreatePerspectiveFieldOfView(fov, aspect, near, far));
         }
-        public static Matrix CreateOrthographic(float w, float h, float near, float far)
-        {
-            return From(N.Matrix4x4.CreateOrthographic(w, h, near, far));
-        }
-        public static Matrix Invert(Matrix m)
-        {
-            N.Matrix4x4 r;
-            N.Matrix4x4.Invert(m.ToNumerics(), out r);
-            return From(r);
-        }
-        public static Matrix Transpose(Matrix m) { return From(N.Matrix4x4.Transpose(m.ToNumerics())); }
-        public static Matrix Multiply(Matrix a, Matrix b) { return a * b; }
 
         public static Matrix operator *(Matrix a, Matrix b) { return From(a.ToNumerics() * b.ToNumerics()); }
-        public static Matrix operator *(Matrix a, float s) { return From(a.ToNumerics() * s); }
-        public static Matrix operator +(Matrix a, Matrix b) { return From(a.ToNumerics() + b.ToNumerics()); }
-        public static Matrix operator -(Matrix a, Matrix b) { return From(a.ToNumerics() - b.ToNumerics()); }
         public static bool operator ==(Matrix a, Matrix b) { return a.ToNumerics() == b.ToNumerics(); }
         public static bool operator !=(Matrix a, Matrix b) { return !(a == b); }
         public bool Equals(Matrix other) { return this == other; }
         public override bool Equals(object obj) { return obj is Matrix && this == (Matrix)obj; }
         public override int GetHashCode() { return ToNumerics().GetHashCode(); }
-    }
-
-    public struct Point
-    {
-        public int X;
-        public int Y;
-
-        public Point(int x, int y) { X = x; Y = y; }
     }
 
     public struct Rectangle : IEquatable<Rectangle>
@@ -274,14 +210,6 @@ namespace Microsoft.Xna.Framework
         public int Height;
 
         public Rectangle(int x, int y, int width, int height) { X = x; Y = y; Width = width; Height = height; }
-
-        public int Left { get { return X; } }
-        public int Right { get { return X + Width; } }
-        public int Top { get { return Y; } }
-        public int Bottom { get { return Y + Height; } }
-
-        public bool Contains(int x, int y) { return x >= X && x < Right && y >= Y && y < Bottom; }
-        public bool Contains(Point p) { return Contains(p.X, p.Y); }
 
         public static bool operator ==(Rectangle a, Rectangle b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
         public static bool operator !=(Rectangle a, Rectangle b) { return !(a == b); }
@@ -296,11 +224,6 @@ namespace Microsoft.Xna.Framework
         public Vector3 Max;
 
         public BoundingBox(Vector3 min, Vector3 max) { Min = min; Max = max; }
-
-        public bool Contains(Vector3 p)
-        {
-            return p.X >= Min.X && p.X <= Max.X && p.Y >= Min.Y && p.Y <= Max.Y && p.Z >= Min.Z && p.Z <= Max.Z;
-        }
     }
 
     public struct BoundingSphere
@@ -309,7 +232,5 @@ namespace Microsoft.Xna.Framework
         public float Radius;
 
         public BoundingSphere(Vector3 center, float radius) { Center = center; Radius = radius; }
-
-        public bool Contains(Vector3 p) { return Vector3.DistanceSquared(p, Center) <= Radius * Radius; }
     }
 }
