@@ -61,9 +61,7 @@ namespace Inject.Tests
                     case 2:
                         player.Spline = 9;
                         player.setU(0.2f);
-                        Vector3 vPos = core.Game.VeinManager.GetVeinPart(7).Valves[0].Pos;
-                        for (int i = 0; i < 1001; i++)
-                            core.Game.VeinManager.SlimeValve(7, ref vPos);
+                        Slime(core.Game.VeinManager, 7, core.Game.VeinManager.GetVeinPart(7).Valves[0].Pos, 1001);
                         break;
                 }
             });
