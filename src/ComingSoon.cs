@@ -22,7 +22,7 @@ namespace Inject
         {
             // The second line sits one font line spacing below the first.
             spaceThatSide = new Vector2(50,0) + GSMenu.offset;
-            spaceThatLine = new Vector2(0, Fnt.font.LineSpacing) + spaceThatSide;
+            spaceThatLine = new Vector2(0, Fnt.newFont.LineSpacing) + spaceThatSide;
             base.Initialize();
         }
 

@@ -356,6 +356,7 @@ namespace Inject
             }
 
             base.Update(gameTime);
+            m_audioEngine.Update();
 
             // Frames are counted in Update; with a variable time step that matches drawn frames.
             m_iFPSCounter++;

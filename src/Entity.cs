@@ -443,9 +443,14 @@ namespace Inject
                 // Only twin index 0 is checked, as the existing note explains.
                 if (aTwins.Count > 0 && m_aSplineWaypoints.Contains(aTwins[0].getID())) // Nur das erste ist wichtig, da bei mehreren twins immer alle auf position 0 des Vectors stehen. vergl. Veinpart::Twins.Add
                 {
-                    // Removing an item shifts the list while the loop is still indexing it, so the
-                    // element after a removed one is not checked in this pass.
-                    m_aSplineWaypoints.Remove(m_veinMan.GetVeinPart(m_aSplineWaypoints[i]).getFatherID());
+                    // A removal at or before i shifts the next waypoint back onto i.
+                    int iFather = m_aSplineWaypoints.IndexOf(m_veinMan.GetVeinPart(m_aSplineWaypoints[i]).getFatherID());
+                    if (iFather > -1)
+                    {
+                        m_aSplineWaypoints.RemoveAt(iFather);
+                        if (iFather <= i)
+                            i--;
+                    }
                 }
             }
 
@@ -489,11 +494,12 @@ namespace Inject
         {
             // One unit of u velocity moves u by 1/20 per second. The a step is velocity /
             // (2·height) per second.
-            m_fMoveU = (float)(m_fVelU * 1.0f/20.0f * gameTime.ElapsedGameTime.TotalSeconds);
-		    m_fMoveA = (float)(m_fVelA * (float)Math.PI/(2*m_veinMan.getHeight(m_iSpline, m_u)*(float)Math.PI) * gameTime.ElapsedGameTime.TotalSeconds);
+            // The steps include the slowdown factor, so an undo takes back what was moved.
+            m_fMoveU = (float)(m_fVelU * 1.0f/20.0f * gameTime.ElapsedGameTime.TotalSeconds) * m_fSlowDownFactor;
+		    m_fMoveA = (float)(m_fVelA * (float)Math.PI/(2*m_veinMan.getHeight(m_iSpline, m_u)*(float)Math.PI) * gameTime.ElapsedGameTime.TotalSeconds) * m_fSlowDownFactor;
 
-            m_u += m_fMoveU * m_fSlowDownFactor;
-            m_a += m_fMoveA * m_fSlowDownFactor;
+            m_u += m_fMoveU;
+            m_a += m_fMoveA;
 
             m_a %= 2 * (float)Math.PI;
             if (m_a < 0) m_a += 2 * (float)Math.PI;
@@ -713,7 +719,7 @@ namespace Inject
 
                     Vector3 dir = Vector3.Cross(Vector3.Up, vBetween);
                     dir.Normalize();
-                    float lot = Vector3.Dot(dir, m_vPos) - Vector3.Dot(dir, (vCenterT - vCenterF)/2);
+                    float lot = Vector3.Dot(dir, m_vPos) - Vector3.Dot(dir, (vCenterT + vCenterF)/2);
                     Vector3 old = vPos;
                     // Mirrors the position across the plane halfway between the two centres, to
                     // find the matching point on the twin's surface.
@@ -1028,8 +1034,8 @@ namespace Inject
         /// </summary>
         public void Damage(float fDamage)
         {
-            // An entity already below -10 is dying, so further hits are ignored.
-            if (m_fHp < -10)
+            // An entity at or below -10 is dying, so further hits are ignored.
+            if (m_fHp <= -10)
                 return;
  
             if (!m_bGodMode)

@@ -31,6 +31,7 @@ namespace Inject
         private Player      m_player;
         private bool?       m_bLastHigh;
         private bool        m_bShadowMapping;
+        private VertexDeclaration m_vertexDeclaration;
 
         private int         m_iActiveGroups;
 
@@ -43,6 +44,7 @@ namespace Inject
             m_aEntityGroups = new EntityGroup[iMaxGroups];
             m_iActiveGroups = 0;
             m_bShadowMapping = false;
+            m_vertexDeclaration = new VertexDeclaration(core.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
         }
 
         public override void Initialize()
@@ -97,9 +99,7 @@ namespace Inject
         public void Draw(GameTime gameTime,bool bShadow)
         {
             m_bShadowMapping = bShadow;
-            // A new vertex declaration is built on every Draw call, once for the normal pass and
-            // once for the shadow pass.
-            GraphicsDevice.VertexDeclaration = new VertexDeclaration(GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+            GraphicsDevice.VertexDeclaration = m_vertexDeclaration;
             Effect myEff;
             
 
@@ -313,10 +313,10 @@ namespace Inject
                                     float collA = (e.getAngle() - m_aEntities[i].getAngle()) * height;
                                     float collU = (e.getU() - m_aEntities[i].getU()) * 15f;
                                     float dist = collA * collA + collU * collU;
-                                    if (dist < 1f)
+                                    // Two entities at exactly the same spot have no direction
+                                    // to be pushed along (len 0), so they are left as they are.
+                                    if (dist < 1f && dist > 0f)
                                     {
-                                        // If the two entities sit at exactly the same spot, dist
-                                        // is 0, len is 0, and the divisions give NaN.
                                         float len = (float)Math.Sqrt(dist);
                                         collA /= len;
                                         collU /= len;
@@ -501,9 +501,9 @@ namespace Inject
         {
             for (int i = 0; i < p.Entities.Count; i++)
             {
-                // Compares a squared distance with getSize(), not with the size squared, so the
-                // hit radius is the square root of the size.
-                if (Vector3.DistanceSquared(p.Entities[i].Pos,vPos) < p.Entities[i].getSize())
+                // A squared distance is compared with the squared hit radius, SizeSqr, as in the
+                // other hit tests.
+                if (Vector3.DistanceSquared(p.Entities[i].Pos,vPos) < p.Entities[i].SizeSqr)
                 {
                     return p.Entities[i];
                 }

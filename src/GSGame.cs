@@ -408,7 +408,7 @@ namespace Inject
                     if (m_bDisplayHelp)
                     {
                         m_bDisplayHelp = false;
-                        m_bPause = false;
+                        m_bPause = m_bDisplayGameOver || m_bDisplayHighScore;
                     }
                     else
                     {
@@ -830,7 +830,7 @@ namespace Inject
                     string minutes = ((int)(m_fBombTimer / 60)).ToString();
                     string seconds = (m_fBombTimer - ((int)(m_fBombTimer / 60) * 60)).ToString("00.000");
                     m_spriteBatch.DrawString(Fnt.font, message, new Vector2(Core.RESX / 2, 100), new Color(1, pulse, 0), 0, Fnt.font.MeasureString(message) / 2, 0.1f, SpriteEffects.None, 0);
-                    m_spriteBatch.DrawString(Fnt.led, minutes + ":" + seconds, new Vector2(Core.RESX / 2, 140), new Color(1, pulse, 0), 0, Fnt.led.MeasureString(m_fBombTimer.ToString("0.000")) / 2, 0.8f, SpriteEffects.None, 0);
+                    m_spriteBatch.DrawString(Fnt.led, minutes + ":" + seconds, new Vector2(Core.RESX / 2, 140), new Color(1, pulse, 0), 0, Fnt.led.MeasureString(minutes + ":" + seconds) / 2, 0.8f, SpriteEffects.None, 0);
                 }
             }
             #endregion

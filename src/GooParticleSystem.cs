@@ -122,9 +122,7 @@ namespace Inject
             m_core = core;
             m_graphicsDevice = m_core.GraphicsDevice;
 
-            // This declaration uses the InterpolationParticle layout, but Draw builds its own
-            // GooParticle declaration each frame.
-            m_vertexDeclaration = new VertexDeclaration(m_graphicsDevice, InterpolationParticle.vertexElements);
+            m_vertexDeclaration = new VertexDeclaration(m_graphicsDevice, GooParticle.vertexElements);
 
             m_vSource = Vector3.Zero;
 
@@ -138,7 +136,7 @@ namespace Inject
         /// <param name="gameTime">GameTime object.</param>
         public void Draw(GameTime gameTime)
         {                                
-            m_core.GraphicsDevice.VertexDeclaration = new VertexDeclaration(m_core.GraphicsDevice, GooParticle.vertexElements);
+            m_core.GraphicsDevice.VertexDeclaration = m_vertexDeclaration;
             
             Eff.perPixelSpotFX.CurrentTechnique = Eff.perPixelSpotFX.Techniques["GooPointSprite"];
 
@@ -164,7 +162,7 @@ namespace Inject
 
             // The active range is a ring buffer from first to last, exclusive. When it wraps, it
             // is drawn as two runs: tail then head.
-            if (m_iLastActive > 0 && m_iFirstActive != m_iLastActive)
+            if (m_iFirstActive != m_iLastActive)
             {
                 if (m_iFirstActive < m_iLastActive)
                 {
@@ -175,7 +173,8 @@ namespace Inject
                 {
                     m_core.GraphicsDevice.DrawUserPrimitives<GooParticle>(
                             PrimitiveType.PointList, m_aParticles, m_iFirstActive, m_aParticles.Length - m_iFirstActive);
-                    m_core.GraphicsDevice.DrawUserPrimitives<GooParticle>(
+                    if (m_iLastActive > 0)
+                        m_core.GraphicsDevice.DrawUserPrimitives<GooParticle>(
                             PrimitiveType.PointList, m_aParticles, 0, m_iLastActive );
                 }
             }
@@ -316,6 +315,11 @@ namespace Inject
             if (m_iLastActive == m_aParticles.Length)
             {
                 m_iLastActive = 0;
+            }
+            // A full ring drops its oldest particle, so first and last never meet while any live.
+            if (m_iLastActive == m_iFirstActive)
+            {
+                m_iFirstActive = (m_iFirstActive + 1) % m_aParticles.Length;
             }
         }
 

@@ -104,9 +104,7 @@ namespace Inject
 
         public override void Draw(GameTime gameTime)
         {
-            // Milliseconds holds only the millisecond part of the elapsed time, not the total, so
-            // a frame of a second or longer adds less than it should.
-            float dt = (float)gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+            float dt = (float)gameTime.ElapsedGameTime.TotalSeconds;
             m_fAnimationTimer += dt;
 
             m_effect.Parameters["xFlingingModifier"].SetValue(m_fRndBehaviorModificator1);

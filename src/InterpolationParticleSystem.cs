@@ -55,7 +55,7 @@ namespace Inject
                 return;
             }
 
-            m_core.GraphicsDevice.VertexDeclaration = new VertexDeclaration(m_core.GraphicsDevice, InterpolationParticle.vertexElements);
+            m_core.GraphicsDevice.VertexDeclaration = m_vertexDeclaration;
 
             // Configure effect
             Eff.perPixelSpotFX.CurrentTechnique = Eff.perPixelSpotFX.Techniques["IntPointSprite"];

@@ -20,6 +20,7 @@ namespace Inject
         private VertexPositionColorTexture[] m_aVertices;
         private int m_iActiveLasers;
         private Texture m_tCurrTex;
+        private VertexDeclaration m_vertexDeclaration;
 
         public LaserManager(Core core, int iMaxLasers)
             : base(core)
@@ -32,6 +33,7 @@ namespace Inject
             // Eight vertices per laser: four for the quad along vUp and four for the quad along
             // vSide.
             m_aVertices = new Vertex[iMaxLasers * 8];
+            m_vertexDeclaration = new VertexDeclaration(core.GraphicsDevice, VertexPositionColorTexture.VertexElements);
 
             for (int i = 0; i < iMaxLasers; i++)
             {
@@ -206,9 +208,7 @@ namespace Inject
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
-            // A new VertexDeclaration is created on every Draw call.
-            m_game.GraphicsDevice.VertexDeclaration =
-                new VertexDeclaration(m_game.GraphicsDevice, VertexPositionColorTexture.VertexElements);
+            m_game.GraphicsDevice.VertexDeclaration = m_vertexDeclaration;
             m_game.GraphicsDevice.RenderState.CullMode = CullMode.None;
             if (m_game.UseAlpha)
             {

@@ -27,6 +27,7 @@ namespace Inject
         Vector3[] m_vDir;
         Matrix[] m_mWorld;
         Effect m_effect;
+        VertexDeclaration m_vertexDeclaration;
 
         GSGame m_game;
 
@@ -51,6 +52,7 @@ namespace Inject
             m_iNumLasers = iNumLasers;
 
             m_effect = Eff.perPixelSpotFX;
+            m_vertexDeclaration = new VertexDeclaration(core.GraphicsDevice, VertexPositionColor.VertexElements);
             
             m_bActivated = false;
             m_fExtendedTimer = 0f;
@@ -104,11 +106,10 @@ namespace Inject
             Eff.perPixelSpotFX.CurrentTechnique.Passes[0].Begin();
 
             m_game.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
-            m_game.GraphicsDevice.VertexDeclaration = new VertexDeclaration(m_game.GraphicsDevice, VertexPositionColor.VertexElements);
-            // Turns off depth writes but re-enables depth testing instead of restoring writes, so
-            // depth writes stay off after this call.
+            m_game.GraphicsDevice.VertexDeclaration = m_vertexDeclaration;
+            // Depth writes are off for the points only, and restored after them.
             m_game.GraphicsDevice.DrawUserPrimitives<VertexPositionColor>(PrimitiveType.PointList, m_avPointers, 0, m_iNumLasers + 3);
-            m_game.GraphicsDevice.RenderState.DepthBufferEnable = true;
+            m_game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
             
             Eff.perPixelSpotFX.CurrentTechnique.Passes[0].End();
             Eff.perPixelSpotFX.End();
@@ -158,10 +159,9 @@ namespace Inject
                 if (m_target != null)
                 {
                     m_vTarget = m_target.getHighPos();
-                    // With a rate of 0.2 per second, reaching full lock takes 5 seconds. The gain
-                    // is applied once per beam, so with several beams it is counted several times
-                    // per frame.
-                    m_fTargetingPercentage += m_fTargetingTime * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                    // With a rate of 0.2 per second, reaching full lock takes 5 seconds. Each beam
+                    // adds its share, so the whole gain is counted once per frame.
+                    m_fTargetingPercentage += m_fTargetingTime * (float)gameTime.ElapsedGameTime.TotalSeconds / m_iNumLasers;
                     if(m_fTargetingPercentage > 1f)
                     {
                         m_fTargetingPercentage = 1f;
@@ -170,7 +170,7 @@ namespace Inject
                 else
                 {
                     m_vTarget = m_owner.Cam.Position + m_owner.Cam.Direction * 30f;
-                    m_fTargetingPercentage -= (float)gameTime.ElapsedGameTime.TotalSeconds;
+                    m_fTargetingPercentage -= (float)gameTime.ElapsedGameTime.TotalSeconds / m_iNumLasers;
                         if (m_fTargetingPercentage < 0f)
                         {
                             m_fTargetingPercentage = 0f;

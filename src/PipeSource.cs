@@ -117,9 +117,8 @@ namespace Inject
 
             float fAngle = MathHelper.TwoPi / m_iNumPipes;
             for (int i = 0; i < m_iNumPipes; i++) {
-                // The timer changes inside the per-pipe loop, so each frame it advances by fTime
-                // times m_iNumPipes.
-                if (m_bExtended) {
+                // The timer changes on the first pipe only, so each frame it advances by fTime.
+                if (i == 0 && m_bExtended) {
                     if (m_fExtendedTimer < 1f) {
                         m_fExtendedTimer += fTime;
                     }
@@ -128,7 +127,7 @@ namespace Inject
                         m_sndDrain = Snd.drain.Play(1f, 0f, 0f, true);
                     }
                 }
-                else {
+                else if (i == 0) {
                     if (m_sndDrain != null)
                         m_sndDrain.Stop();
                     if (m_fExtendedTimer > 0f)

@@ -589,7 +589,14 @@ namespace Inject
                     // removed from the waypoints.
                     if (twins.Count > 0 && m_aSplineWaypoints.Contains(twins[0].getID()))
                     {
-                        m_aSplineWaypoints.Remove(m_veinMan.GetVeinPart(m_aSplineWaypoints[i]).getFatherID());
+                        // A removal at or before i shifts the next waypoint back onto i.
+                        int iFather = m_aSplineWaypoints.IndexOf(m_veinMan.GetVeinPart(m_aSplineWaypoints[i]).getFatherID());
+                        if (iFather > -1)
+                        {
+                            m_aSplineWaypoints.RemoveAt(iFather);
+                            if (iFather <= i)
+                                i--;
+                        }
                     }
                 }
 

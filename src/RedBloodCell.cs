@@ -36,7 +36,7 @@ namespace Inject
 
             m_fHeightPercentage = h;
 
-            m_h = m_veinPart.getHeight(u) / m_fHeightPercentage;
+            m_h = m_veinPart.getHeight(u) * m_fHeightPercentage;
 
             m_fAcc = 0.01f;
 

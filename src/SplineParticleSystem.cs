@@ -48,7 +48,7 @@ namespace Inject
             // With no active particles, nothing is drawn and no render state is touched.
             if (m_iActiveNum == 0) return;
 
-            m_core.GraphicsDevice.VertexDeclaration = new VertexDeclaration(m_core.GraphicsDevice, SplineParticle.vertexElements);
+            m_core.GraphicsDevice.VertexDeclaration = m_vertexDeclaration;
             
             Eff.perPixelSpotFX.CurrentTechnique = Eff.perPixelSpotFX.Techniques["SplinePointSprite"];
             Eff.perPixelSpotFX.Parameters["xWorldViewProj"].SetValue(Matrix.Identity * m_core.Game.ViewProjection);

@@ -26,9 +26,7 @@ namespace Inject
         {
             m_eRole = EntityRole.Neutral;
             m_fHeightPercentage = h;
-            // The constructor divides by the height factor, but Update multiplies by it, so the
-            // first Update changes m_h.
-            m_h = m_veinPart.getHeight(u) / m_fHeightPercentage;
+            m_h = m_veinPart.getHeight(u) * m_fHeightPercentage;
             m_fAcc = 0.01f;
             m_fStandardScale = 0.4f;
             m_fSize = 1f;

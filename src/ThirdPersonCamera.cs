@@ -120,8 +120,8 @@ namespace Inject
             MouseState curMouse = Mouse.GetState();
 
             // Losing the target while locked turns the camera toward the last target, so the
-            // lock-off blend starts from that view.
-            if (m_bLockedOn && m_target == null) prepareUnlock();
+            // lock-off blend starts from that view. With no saved target there is none to face.
+            if (m_bLockedOn && m_target == null && m_targetsave != null) prepareUnlock();
 
             Vector3 veinHighPos = m_entity.HighPos +m_entity.Up;
             Vector3 veinGradient = m_game.m_veinMan.GetGradient(m_entity.getSpline(), m_entity.getU());
@@ -367,7 +367,7 @@ namespace Inject
 
                     m_vLookAt = fOldTransition * m_vLastLookAt + fTransition * m_target.getHighPos();
 
-                    if (!m_bOnShoulder) m_vPos = fOldTransition * m_vFollower + fTransition * m_vShoulder;
+                    if (!m_bOnShoulder) m_vPos = fOldTransition * m_vLastPosition + fTransition * m_vShoulder;
                     else m_vPos = m_vShoulder;
 
                     // Clamping the timer to LOCKONTIME lets lock-off count down from a full blend.
@@ -450,6 +450,7 @@ namespace Inject
                 {
                     m_bOnShoulder = false;
                     m_bLockedOn = false;
+                    m_iLockOnTimer = 0;
                     m_vLastLookAt = m_vEntityHighPos;
                     m_vLastPosition = m_vFollower;
                 }

@@ -25,6 +25,7 @@ namespace Inject
 
         private VertexBuffer[] m_avbVeinConnect;        //Die Verbindungsstücke auf Vertexbufferbasis.
         private IndexBuffer[] m_aibVeinConnect;
+        private VertexDeclaration m_vertexDeclaration;
 
         public static readonly float TEX_U_FACTOR = 5.0f;        //Wie oft sich die Textur um die Achse wiederholt
         public static readonly float TEX_V_FACTOR = 12.0f;  //Wie oft sich die Textur auf der Achse wiederholt, damit das Verhältnis gleich bleibt
@@ -74,6 +75,7 @@ namespace Inject
             m_iLastVisibleVeinPartID = 0;
 
             m_aVeinParts = new VeinPart[m_iNumSplines];
+            m_vertexDeclaration = new VertexDeclaration(core.GraphicsDevice, VeinVertex.VertexElements);
 
             #region --------------DEFINE all the vein parts--------------------------------
             
@@ -653,7 +655,7 @@ namespace Inject
                         // The texture angle is mirrored to match the clockwise order in which
                         // rings were built.
                         fphi = (float)(Math.PI * 2.0) - fphi;
-                        m_aConnectionVerticesB[iSpline][i2].TexCoord = new Vector3(uConn * (m_iParts - 1) / TEX_U_FACTOR, fphi / ((float)Math.PI * 2.0f) * r / TEX_V_FACTOR, -1.0f);
+                        m_aConnectionVerticesB[iSpline][i2].TexCoord = new Vector3(uConn * (m_iParts - 2) / TEX_U_FACTOR, fphi / ((float)Math.PI * 2.0f) * r / TEX_V_FACTOR, -1.0f);
                         
                         // Recorded steps: fan from this middle vertex over the edge vertices it
                         // spans, ending with a triangle to the next middle vertex.
@@ -779,7 +781,7 @@ namespace Inject
                         m_aConnectionVerticesT[iSpline][i2].Tangent = m_aVeinParts[iSpline].getGradient(uConn);
                         m_aConnectionVerticesT[iSpline][i2].Tangent.Normalize();
                         fphi = (float)(Math.PI * 2.0) - fphi;
-                        m_aConnectionVerticesT[iSpline][i2].TexCoord = new Vector3(uConn * (m_iParts - 1) / TEX_U_FACTOR, fphi / ((float)Math.PI * 2.0f) * r / TEX_V_FACTOR, -1.0f);
+                        m_aConnectionVerticesT[iSpline][i2].TexCoord = new Vector3(uConn * (m_iParts - 2) / TEX_U_FACTOR, fphi / ((float)Math.PI * 2.0f) * r / TEX_V_FACTOR, -1.0f);
 
                         if (k < alConnection2U[iSpline].Count - 1)
                         {
@@ -896,9 +898,9 @@ namespace Inject
         #region -- Draw ---------------------
         public override void Draw(GameTime gameTime)
         {
-            // A new declaration is created each frame; VeinVertex does not match the device's
-            // other vertex formats.
-            m_game.GraphicsDevice.VertexDeclaration = new VertexDeclaration(m_game.GraphicsDevice, VeinVertex.VertexElements);
+            // VeinVertex does not match the device's other vertex formats, so its own declaration
+            // is set.
+            m_game.GraphicsDevice.VertexDeclaration = m_vertexDeclaration;
 
             Vector3 camToPlayer = getCenter(m_game.testPlayer.getSpline(), m_game.testPlayer.getU()) - m_game.testPlayer.getPos();
             camToPlayer.Normalize();
@@ -978,7 +980,7 @@ namespace Inject
 
         public void DrawAsLineList(GameTime gameTime)
         {
-            m_game.GraphicsDevice.VertexDeclaration = new VertexDeclaration(m_game.GraphicsDevice, VeinVertex.VertexElements);
+            m_game.GraphicsDevice.VertexDeclaration = m_vertexDeclaration;
             m_game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
             m_game.GraphicsDevice.RenderState.DepthBufferEnable = true;
 
@@ -1284,8 +1286,8 @@ namespace Inject
                    Vector3 vCenter = m_aVeinParts[iID].getCenter(u);
                    vCenter += ComputeOffset(ref vCenter, fTime);
                    Vector3 vLeft = Vector3.Cross(vGradient, Vector3.Up);
-                   Vector3 vup = Vector3.Cross(vLeft, vGradient);
                    vLeft.Normalize();
+                   Vector3 vup = Vector3.Cross(vLeft, vGradient);
 
                    mValveMatrix = Mod.valve.ModelLow.Meshes[0].ParentBone.Transform;
                    mValveMatrix *= Matrix.CreateScale(h * 1.5f);
@@ -1378,7 +1380,7 @@ namespace Inject
             // The angle runs clockwise: a = 0 maps to the last column and a = 2*pi to column 0.
             int iCircle = (int)((1 - (a / (float)(2 * Math.PI))) * (m_iRounds - 1));
 
-            int iRow = (int)(u * (m_iParts - 1)) * (m_iRounds);
+            int iRow = (int)(u * (m_iParts - 2)) * (m_iRounds);
 
             int iMarkedFin = 0;
             int iMarkedFinOppSpline = 0;
@@ -1425,7 +1427,7 @@ namespace Inject
                 }
             }
             // Seam column: columns 0 and r share a position, so both copies are marked.
-            if (iCircle == m_iRounds)                                
+            if (iCircle == m_iRounds - 1)                                
             {
                 this.m_aVeinVertices[iSplineID][iRow].TexCoord.Z = fTexZ;
                 tempArray[0] = this.m_aVeinVertices[iSplineID][iRow];

@@ -111,7 +111,7 @@ namespace Inject
 
 
             //文字列のサイズを取得
-            Vector2 size = Fnt.font.MeasureString(ItemText) * (IsSelected ? ScaledPulse : Scale);
+            Vector2 size = Fnt.newFont.MeasureString(ItemText) * (IsSelected ? ScaledPulse : Scale);
             Width = size.X;
             Height = size.Y;
         }

@@ -85,12 +85,13 @@ namespace Inject
             int hitVeins;
 
             float distance = m_owner.VeinPart.TestHitDistanceRecursive(ref origin, ref end, m_owner.getU(), veins, distances, out hitVeins, false, false, m_owner);
-            // The hit point is stepped along the camera direction, not along origin-to-end, so the
-            // two agree only when the camera faces the target.
-            Vector3 hitPos = origin + m_owner.Cam.Direction * distance;
+            // The hit point is stepped along the ray from origin to end.
+            Vector3 vRay = end - origin;
+            vRay.Normalize();
+            Vector3 hitPos = origin + vRay * distance;
             float u, a;
             m_owner.VeinPart.LastHitVein.GetUAByCone(m_owner.VeinPart.LastHitCone, ref hitPos, out u, out a);
-            Vector3 normal = m_owner.VeinPart.LastHitVein.getCenter(u) - origin;
+            Vector3 normal = m_owner.VeinPart.LastHitVein.getCenter(u) - hitPos;
             normal.Normalize();
 
             // Travel time = distance / 5, matching the projectile speed of 5 passed in Fire; for

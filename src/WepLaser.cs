@@ -243,7 +243,7 @@ namespace Inject
                         }
                         else
                         {
-                            m_entityMan.DamageGroup(m_owner.VeinPart.LastHitVein, v, 1.0f, m_fDamage * fTime);
+                            m_entityMan.DamageGroup(m_owner.VeinPart.LastHitVein, v, 1.0f, m_fDamage * diff * fTime);
                         }
                     }
                     else

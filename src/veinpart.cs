@@ -469,9 +469,7 @@ namespace Inject
             {
                 if (m_aSpawnHoles[i].SpawnTimer < m_aSpawnHoles[i].SpawnTime)
                 {
-                    // Only the milliseconds component of the elapsed TimeSpan is added. A frame of
-                    // a second or longer adds less than its full length.
-                    m_aSpawnHoles[i].SpawnTimer += gameTime.ElapsedGameTime.Milliseconds;
+                    m_aSpawnHoles[i].SpawnTimer += (int)gameTime.ElapsedGameTime.TotalMilliseconds;
                 }
                 else
                 {
@@ -931,7 +929,7 @@ namespace Inject
                         {
                             maxt = t0;
                             vClosest = c1;
-                            m_iLastHitCone = i;
+                            m_iLastHitCone = k;
                         }
                     }
 
@@ -944,7 +942,7 @@ namespace Inject
                         {
                             maxt = t1;
                             vClosest = c2;
-                            m_iLastHitCone = i;
+                            m_iLastHitCone = k;
                         }
                     }
                 }
@@ -986,7 +984,7 @@ namespace Inject
                         {
                             maxt = t0;
                             vClosest = c1;
-                            m_iLastHitCone = i;
+                            m_iLastHitCone = k;
                         }
                     }
 
@@ -999,7 +997,7 @@ namespace Inject
                         {
                             maxt = t1;
                             vClosest = c2;
-                            m_iLastHitCone = i;
+                            m_iLastHitCone = k;
                         }
                     }
                 }
@@ -1080,7 +1078,7 @@ namespace Inject
                         {
                             maxt = t0;
                             vClosest = c1;
-                            m_iLastHitCone = i;
+                            m_iLastHitCone = k;
                         }
                     }
 
@@ -1093,7 +1091,7 @@ namespace Inject
                         {
                             maxt = t1;
                             vClosest = c2;
-                            m_iLastHitCone = i;
+                            m_iLastHitCone = k;
                         }
                     }
                 }
@@ -1130,10 +1128,9 @@ namespace Inject
                         if (Vector3.Dot(c1, cone.vGradStart) - cone.d1 + NUMERICOFFSET >= 0.0f &&
                             Vector3.Dot(c1, cone.vGradEnd) - cone.d2 - NUMERICOFFSET < 0.0f)
                         {
-                            // In the cylinder branch m_iLastHitCone is not updated, unlike the
-                            // cone branch above.
                             maxt = t0;
                             vClosest = c1;
+                            m_iLastHitCone = k;
                         }
                     }
 
@@ -1146,6 +1143,7 @@ namespace Inject
                         {
                             maxt = t1;
                             vClosest = c2;
+                            m_iLastHitCone = k;
                         }
                     }
                 }
@@ -1274,7 +1272,7 @@ namespace Inject
                             smallestT = t0;                            
                             vClosest = c1;
                             t = t0;
-                            m_iLastHitCone = i;
+                            m_iLastHitCone = k;
                         }
                     }
 
@@ -1288,7 +1286,7 @@ namespace Inject
                             smallestT = t1;
                             vClosest = c2;
                             t = t1;
-                            m_iLastHitCone = i;
+                            m_iLastHitCone = k;
                         }
                     }
                 }
@@ -1299,10 +1297,10 @@ namespace Inject
 
         /// <summary>
         /// Tests the line against each entity's sphere (centre HighPos, radius² SizeSqr) and takes
-        /// the hit whose foot point is nearest to vPos. firstHitEntity is passed by value, so the
-        /// caller never sees what is assigned to it.
+        /// the hit whose foot point is nearest to vPos. firstHitEntity gets the entity hit, or
+        /// null.
         /// </summary>
-        public Vector3? DetectNearestEntityHit(ref Vector3 vPos, ref Vector3 vEnd, Entity firstHitEntity, Entity ignore)
+        public Vector3? DetectNearestEntityHit(ref Vector3 vPos, ref Vector3 vEnd, ref Entity firstHitEntity, Entity ignore)
         {
             float fFirstHitDistSqr = 9999;
             float fHitDistSqr = 0;
@@ -1381,7 +1379,7 @@ namespace Inject
                 vClosest = cur.LineIntersection(ref vPos, ref vDir, out dist, false, bSmall);
                 if (bCheckEntities)
                 {
-                    entityHit = cur.DetectNearestEntityHit(ref vPos, ref vDir, m_firstHitEntity, ignore);
+                    entityHit = cur.DetectNearestEntityHit(ref vPos, ref vDir, ref m_firstHitEntity, ignore);
 
                     // Erst mit den Entities überprüfen, weil die Vektoren auch auf der Kurve/ den Kurve-Teilen zu finden sind
                     if (entityHit != null)
@@ -1392,7 +1390,8 @@ namespace Inject
                 }
 
                 // Slime valves always block the ray, and others only when not fully open. The hit
-                // must land inside the valve disc, with the in-plane distance² below SizeSqr.
+                // must land inside the valve disc, with the in-plane distance² below SizeSqr, ahead
+                // of vPos and nearer than this part's wall.
                 for (int i = 0; i < cur.Valves.Count; i++)
                 {
                     if (cur.Valves[i].IsSlime || cur.Valves[i].Open != 1)
@@ -1401,16 +1400,20 @@ namespace Inject
 
                         if (vValvePos.HasValue)
                         {
-                            if (Vector3.DistanceSquared(vValvePos.Value, cur.Valves[i].Pos) < cur.Valves[i].SizeSqr)
+                            float fValveDist = (vPos - vValvePos.Value).Length();
+                            if (Vector3.DistanceSquared(vValvePos.Value, cur.Valves[i].Pos) < cur.Valves[i].SizeSqr &&
+                                fValveDist < dist && Vector3.Dot(vValvePos.Value - vPos, vDir - vPos) > 0)
                             {
-                                lenghtCur = (vPos - vValvePos.Value).Length();
-                                // This only leaves the valve loop. The spline hit below can then
-                                // overwrite lenghtCur.
+                                lenghtCur = fValveDist;
                                 break;
                             }
                         }
                     }
                 }
+
+                // A valve hit ends the ray there, before the wall behind it.
+                if (lenghtCur != 0)
+                    break;
 
                 if (iNumSplines < 10)
                 {
@@ -1435,7 +1438,7 @@ namespace Inject
 
                         if (bCheckEntities)
                         {
-                            entityHit = sC.DetectNearestEntityHit(ref vPos, ref vDir, m_firstHitEntity, ignore);
+                            entityHit = sC.DetectNearestEntityHit(ref vPos, ref vDir, ref m_firstHitEntity, ignore);
 
                             // Erst mit den Entities überprüfen, weil die Vektoren auch auf der Kurve/ den Kurve-Teilen zu finden sind
                             if (entityHit != null)
@@ -1492,12 +1495,12 @@ namespace Inject
                                     {
                                         if (bCheckEntities)
                                         {
-                                            entityHit = cur2.DetectNearestEntityHit(ref vPos, ref vDir, m_firstHitEntity, ignore);
+                                            entityHit = cur2.DetectNearestEntityHit(ref vPos, ref vDir, ref m_firstHitEntity, ignore);
 
                                             // Erst mit den Entities überprüfen, weil die Vektoren auch auf der Kurve/ den Kurve-Teilen zu finden sind
                                             if (entityHit != null)
                                             {
-                                                if (chooseDist == -1 || Vector3.DistanceSquared(vPos, entityHit.Value) < chooseDist)
+                                                if (chooseDist == -1 || Vector3.Distance(vPos, entityHit.Value) < chooseDist)
                                                 {
                                                     lenghtCur = (vPos - entityHit.Value).Length();
                                                     break;
@@ -1593,7 +1596,7 @@ namespace Inject
 
                 if (bCheckEntities)
                 {
-                    entityHit = cur.DetectNearestEntityHit(ref vPos, ref vDir, m_firstHitEntity, ignore);
+                    entityHit = cur.DetectNearestEntityHit(ref vPos, ref vDir, ref m_firstHitEntity, ignore);
 
                     // Erst mit den Entities überprüfen, weil die Vektoren auch auf der Kurve/ den Kurve-Teilen zu finden sind
                     if (entityHit != null)
@@ -1614,14 +1617,19 @@ namespace Inject
 
                         if (vValvePos.HasValue)
                         {
-                            if (Vector3.DistanceSquared(vValvePos.Value, cur.Valves[i].Pos) < cur.Valves[i].SizeSqr)
+                            float fValveDist = (vPos - vValvePos.Value).Length();
+                            if (Vector3.DistanceSquared(vValvePos.Value, cur.Valves[i].Pos) < cur.Valves[i].SizeSqr &&
+                                fValveDist < dist && Vector3.Dot(vValvePos.Value - vPos, vDir - vPos) > 0)
                             {
-                                lenghtCur = (vPos - vValvePos.Value).Length();
+                                lenghtCur = fValveDist;
                                 break;
                             }
                         }
                     }
                 }
+
+                if (lenghtCur != 0)
+                    break;
 
                 if (vClosest.HasValue)
                 {
@@ -1639,7 +1647,7 @@ namespace Inject
 
                         if (bCheckEntities)
                         {
-                            entityHit = sC.DetectNearestEntityHit(ref vPos, ref vDir, m_firstHitEntity, ignore);
+                            entityHit = sC.DetectNearestEntityHit(ref vPos, ref vDir, ref m_firstHitEntity, ignore);
 
                             // Erst mit den Entities überprüfen, weil die Vektoren auch auf der Kurve/ den Kurve-Teilen zu finden sind
                             if (entityHit != null)
@@ -1694,12 +1702,12 @@ namespace Inject
                                     {
                                         if (bCheckEntities)
                                         {
-                                            entityHit = cur2.DetectNearestEntityHit(ref vPos, ref vDir, m_firstHitEntity, ignore);
+                                            entityHit = cur2.DetectNearestEntityHit(ref vPos, ref vDir, ref m_firstHitEntity, ignore);
 
                                             // Erst mit den Entities überprüfen, weil die Vektoren auch auf der Kurve/ den Kurve-Teilen zu finden sind
                                             if (entityHit != null)
                                             {
-                                                if (chooseDist == -1 || Vector3.DistanceSquared(vPos, entityHit.Value) < chooseDist)
+                                                if (chooseDist == -1 || Vector3.Distance(vPos, entityHit.Value) < chooseDist)
                                                 {
                                                     lenghtCur = (vPos - entityHit.Value).Length();
                                                     break;
@@ -1812,9 +1820,9 @@ namespace Inject
 
             if (vProjectedPoint.HasValue)
             {
-                // Squared distance over squared length, plus a fixed 0.15. For example, fUStart
-                // 0.3 with 2² / 10² gives 0.3 + 0.04 + 0.15 = 0.49.
-                u = Math.Max(0f, Math.Min(1f, 0.15f + cur.fUStart + (Vector3.DistanceSquared(vProjectedPoint.Value, m_avNumRep[iConeID])) / m_fLengthSqr));
+                // Distance along the piece over the length. For example, fUStart 0.3 with 2 / 10
+                // gives 0.3 + 0.2 = 0.5.
+                u = Math.Max(0f, Math.Min(1f, cur.fUStart + (float)Math.Sqrt(Vector3.DistanceSquared(vProjectedPoint.Value, m_avNumRep[iConeID]) / m_fLengthSqr)));
                 
                 //derzeitiger Gradient ermitteln:
                 Vector3 vCurGrad = getGradient(m_core.Game.Player.getU());
@@ -2041,9 +2049,9 @@ namespace Inject
         {
             get
             {
-                // This reads the sample at index cone-1, so cone 0 would be out of range.
+                // Piece i runs from sample i to sample i+1.
                 if (m_iLastHitCone > -1)
-                    return m_avNumRep[m_iLastHitCone-1];
+                    return m_avNumRep[m_iLastHitCone];
                 else
                     return Vector3.Zero;
             }

@@ -59,5 +59,24 @@ namespace Inject.Tests
             fDist = MathHelper.LineLineDistSqr(Vector3.Zero, new Vector3(5, 0, 0), new Vector3(0, 1, 0), new Vector3(5, 1, 0), out vHit);
             Assert.True(float.IsNaN(fDist));
         }
+
+        [Fact]
+        public void AWallHitRecordsItsPieceAndMapsBackToItsUWhicheverWayThePiecesAreWalked()
+        {
+            GameScript.Run(GameScript.StartGame + "# act\n", core =>
+            {
+                VeinPart part = core.Game.VeinManager.GetVeinPart(2);
+                Vector3 vCenter = part.getCenter(0.45f);
+                Vector3 vEnd = vCenter + (part.GetExactSplinePosition(0.45f, 0.5f) - vCenter) * 2;
+                foreach (bool bReverse in new[] { false, true })
+                {
+                    float t, u, a;
+                    Vector3 vHit = part.LineIntersection(ref vCenter, ref vEnd, out t, bReverse, false).Value;
+                    Assert.Equal(4, part.LastHitCone);
+                    part.GetUAByCone(part.LastHitCone, ref vHit, out u, out a);
+                    Assert.Equal(0.45f, u, 2);
+                }
+            });
+        }
     }
 }

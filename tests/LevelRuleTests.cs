@@ -71,5 +71,22 @@ namespace Inject.Tests
             Assert.Contains("thrombus", screens[2]);
             Assert.Contains("The blood clot has been pulled away. Proceed.", screens[2]);
         }
+
+        [Fact]
+        public void AClosedValveStopsARayBeforeTheWallBehindIt()
+        {
+            GameScript.Run(GameScript.StartGame + "# act\n", core =>
+            {
+                VeinPart part = core.Game.VeinManager.GetVeinPart(46);
+                Valve valve = part.Valves[0];
+                Vector3 vStart = part.getCenter(0.8f);
+                Vector3 vWall = part.GetExactSplinePosition(0.97f, 0.5f);
+                Vector3 vEnd = vStart + (vWall - vStart) * 2;
+                int iNum;
+                float fDist = part.TestHitDistanceRecursive(ref vStart, ref vEnd, 0.8f, new int[10], new float[10], out iNum, false, false, null);
+                Vector3 vOnValve = MathHelper.lineHitsPlane(vStart, vEnd, valve.Normal, valve.Pos).Value;
+                Assert.Equal(Vector3.Distance(vStart, vOnValve), fDist, 3);
+            });
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace Inject.Tests
         public void HarvesterPipesDrainASufferingTargetIntoSlime()
         {
             string output = GameScript.Run(GameScript.StartGame + LockOn +
-                "hold Space+LeftButton 3.75\nhold Space 0.5\nshow\nhold Space+RightButton 0.5\n# act\nshow\nhold Space+RightButton 2.5\nwait 0.1\n# act\nshow\n", core =>
+                "hold Space+LeftButton 3.75\nhold Space 0.5\nshow\nhold Space+RightButton 1.1\n# act\nshow\nhold Space+RightButton 1.9\nwait 0.1\n# act\nshow\n", core =>
             {
                 if (core.Game.Player.getTarget() == null && core.Game.HighScore.EnemiesHarvested == 0)
                     SpawnCell(core);

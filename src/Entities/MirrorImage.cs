@@ -228,8 +228,7 @@ namespace Inject.Entities
                     break;
                 case MirrorImageState.LaserElectrify:
                     m_bRunning = false;
-                    // Electrify is timed with LASERATTACKTIME, not LASER_ELECTRIFY_TIME.
-                    if(m_fActionTimer > LASERATTACKTIME)
+                    if(m_fActionTimer > LASER_ELECTRIFY_TIME)
                     {
                         m_eMState = MirrorImageState.Wait;
                         m_fActionTimer = 0f;

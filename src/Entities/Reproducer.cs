@@ -21,7 +21,8 @@ namespace Inject.Entities
         {
             m_eRole = EntityRole.ImmuneEnemy;
             m_fSize = 1.2f;
-            // Kept equal to m_fSize squared (1.2 * 1.2 = 5.76); change both together.
+            // 2.4 squared, twice the radius of its SmallReproducer children (1.2), which are drawn
+            // at a tenth of its scale; like theirs, it does not follow m_fSize.
             m_fSizeSqr = 5.76f;
             m_fAcc = 0.01f;
             m_fStandardScale = 0.4f;

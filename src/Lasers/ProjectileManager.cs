@@ -343,8 +343,7 @@ namespace Inject.Lasers
                         }
                     }
                     // The slot expires after flight time plus stick time. A stuck entity gets its
-                    // slowdown removed again, but only for slime, because beam shots take the
-                    // first branch.
+                    // slowdown removed again, and the slot forgets it, for beam and slime shots.
                     if (m_aProjectiles[i].fTraveled > m_aProjectiles[i].fTravelTime / m_aProjectiles[i].fSpeed + m_aProjectiles[i].fStickyTime)
                     {
                         m_aProjectiles[i].bOn = false;
@@ -352,7 +351,7 @@ namespace Inject.Lasers
                         {
                             RemoveLaser(m_aProjectiles[i].iLaserID);
                         }
-                        else if (m_aProjectiles[i].stickyOn != null)
+                        if (m_aProjectiles[i].stickyOn != null)
                         {
                             m_aProjectiles[i].stickyOn.AddSlowDownFactor(0.1f);
                             m_aProjectiles[i].stickyOn = null;

@@ -8,17 +8,17 @@ namespace Inject.Particles.Framework
 {
     /// <summary>
     /// Vertex layout: 12 bytes for position, 12 for velocity in the Normal slot, 4 for colour and 4
-    /// for life as a texture coordinate, adding up to SizeInBytes 40. The fields must stay in this
-    /// order to match the offsets.
+    /// for life as a texture coordinate, adding up to SizeInBytes 32. The fields must stay in this
+    /// order to match the offsets; life is kept as a float, the format the element reads.
     /// </summary>
     struct CartesianParticle
     {
-        public const int SizeInBytes = 40;
+        public const int SizeInBytes = 32;
 
         Vector3 m_vPos;
         Vector3 m_vVel;
         Color m_cCol;
-        int m_iLife;
+        float m_fLife;
 
         public Vector3 Position
         {
@@ -40,8 +40,8 @@ namespace Inject.Particles.Framework
 
         public int Life
         {
-            get { return m_iLife; }
-            set { m_iLife = value; }
+            get { return (int)m_fLife; }
+            set { m_fLife = value; }
         }
 
         public static readonly VertexElement[] vertexElements = new VertexElement[]
@@ -49,7 +49,7 @@ namespace Inject.Particles.Framework
             new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
             new VertexElement(0, 12, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Normal, 0),
             new VertexElement(0, 24, VertexElementFormat.Color, VertexElementMethod.Default, VertexElementUsage.Color, 0),
-            new VertexElement(0, 36, VertexElementFormat.Single, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0),
+            new VertexElement(0, 28, VertexElementFormat.Single, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0),
         };
     }
 }

@@ -18,6 +18,7 @@ namespace Inject.Particles.Framework
         private int m_iFirstFree;
         private int m_iFirstActive;
         private int m_iLastActive;
+        private VertexDeclaration m_vertexDeclaration;
 
         public CartesianSystem(Core core, int maxParticles)
             : base(core)
@@ -31,6 +32,7 @@ namespace Inject.Particles.Framework
             m_iLastActive = 0;
 
             m_apParticles = new CartesianParticle[maxParticles];
+            m_vertexDeclaration = new VertexDeclaration(core.GraphicsDevice, CartesianParticle.vertexElements);
             // A negative Life marks a slot as unused, so Update skips it.
             for(int i = 0; i < maxParticles; ++i)
                 m_apParticles[i].Life = -1;
@@ -53,25 +55,24 @@ namespace Inject.Particles.Framework
         }
 
         /// <summary>
-        /// The name reads the opposite way round: this returns false only when m_iLastActive equals
-        /// the capacity, and AddParticle always wraps that value back to 0.
+        /// True when the next particle added would drop the oldest one.
         /// </summary>
         public bool IsFull
         {
             get
             {
-                return !(m_iLastActive == m_icParticles);
+                return (m_iLastActive + 1) % m_icParticles == m_iFirstActive;
             }
         }
 
         /// <summary>
-        /// This is true whenever the head sits at slot 0, not when no particles are live.
+        /// True when the live range from head to tail holds no slot.
         /// </summary>
         public bool IsEmpty
         {
             get
             {
-                return (m_iFirstActive == 0);
+                return (m_iFirstActive == m_iLastActive);
             }
         }
 
@@ -171,6 +172,9 @@ namespace Inject.Particles.Framework
                                 }
                                 while (m_iFirstActive != m_iLastActive && m_apParticles[m_iFirstActive].Life <= 0);
 
+                                // Once the head has wrapped, the loop below goes on from slot 0.
+                                if (m_iFirstActive <= m_iLastActive)
+                                    break;
                                 i = m_iFirstActive - 1;
                             }
                         }
@@ -237,17 +241,15 @@ namespace Inject.Particles.Framework
                 m_cCore.Game.GraphicsDevice.RenderState.BlendFunction = BlendFunction.Add;
             }
 
-            m_cCore.Game.GraphicsDevice.VertexDeclaration = new VertexDeclaration(m_cCore.Game.GraphicsDevice, CartesianParticle.vertexElements);
+            m_cCore.Game.GraphicsDevice.VertexDeclaration = m_vertexDeclaration;
             
             Eff.perPixelSpotFX.Begin();
 
             for (int i = 0; i < Eff.perPixelSpotFX.CurrentTechnique.Passes.Count; i++)
             {
                 Eff.perPixelSpotFX.CurrentTechnique.Passes[i].Begin();
-                // A head equal to the tail, or a tail at 0, is treated as nothing to draw. When
-                // the tail has wrapped to 0 with particles still live, those particles are
-                // skipped.
-                if (m_iLastActive > 0 && m_iFirstActive != m_iLastActive)
+                // A head equal to the tail is nothing to draw.
+                if (m_iFirstActive != m_iLastActive)
                 {
                     if (m_iFirstActive < m_iLastActive)
                     {
@@ -267,11 +269,12 @@ namespace Inject.Particles.Framework
                             m_iFirstActive,
                             m_apParticles.Length - m_iFirstActive);
 
-                        m_cCore.Game.GraphicsDevice.DrawUserPrimitives(
-                            PrimitiveType.PointList,
-                            m_apParticles,
-                            0,
-                            m_iLastActive);
+                        if (m_iLastActive > 0)
+                            m_cCore.Game.GraphicsDevice.DrawUserPrimitives(
+                                PrimitiveType.PointList,
+                                m_apParticles,
+                                0,
+                                m_iLastActive);
                     }
                 }
                 Eff.perPixelSpotFX.CurrentTechnique.Passes[i].End();
@@ -283,7 +286,7 @@ namespace Inject.Particles.Framework
 
         /// <summary>
         /// Overwrites the slot at the tail without checking it, so a full buffer replaces live
-        /// particles. The tail wraps back to 0 at capacity.
+        /// particles, oldest first. The tail wraps back to 0 at capacity.
         /// </summary>
         public void AddParticle(Vector3 position, Vector3 velocity, int iLife, Color cColor)
         {
@@ -294,6 +297,9 @@ namespace Inject.Particles.Framework
             m_iLastActive++;
             if (m_iLastActive == m_apParticles.Length)
                 m_iLastActive = 0;
+            // A full ring drops its oldest particle, so head and tail never meet while any live.
+            if (m_iLastActive == m_iFirstActive)
+                m_iFirstActive = (m_iFirstActive + 1) % m_apParticles.Length;
         }
     }
 }
