@@ -295,8 +295,8 @@ namespace Inject
                 u = 0.0f;
                 int iTop = -1;
                 int iTop2 = -1;
-                int iSelectORi = -1;
-                int iSelectORi2 = -1;
+                int iTopRing = -1;
+                int iTop2Ring = -1;
 
                 for (int i = 0; i < this.m_iParts; i++)
                 {
@@ -345,7 +345,7 @@ namespace Inject
                         int iVertexNumber = i * (r + 1) + j;
                         // j runs to r inclusive, so the last vertex lands on 2*pi and repeats the
                         // position of j = 0.
-                        float fPhi = (float)j * 2f * 3.14159265f / (float)r;
+                        float fPhi = (float)j * MathHelper.TwoPi / (float)r;
                         Vector3 vTemp = Vector3.Transform(Vector3.Right, Matrix.CreateRotationZ(fPhi) * m);
                         vTemp.Normalize();
                         vTemp *= d;
@@ -383,11 +383,11 @@ namespace Inject
                         float fTexY = (float)(i % 2) / 1.000f;
                         if (fTexX > 1.0001f)
                         {
-                            fTexX = (float)Math.Abs(2 - fTexX);
+                            fTexX = Math.Abs(2 - fTexX);
                         }
                         if (fTexY > 1.0001f)
                         {
-                            fTexY = (float)Math.Abs(2 - fTexY);
+                            fTexY = Math.Abs(2 - fTexY);
                         }
                         this.m_aVeinVertices[iSpline][iVertexNumber].Normal = vNormal;
                         this.m_aVeinVertices[iSpline][iVertexNumber].Tangent = gradient;
@@ -448,7 +448,7 @@ namespace Inject
                                     alSubdivUpper[iSpline].Add(0);
                                 }
                                 iTop = j - 1;
-                                iSelectORi = i;
+                                iTopRing = i;
                             }
                             rOld = 0;
                         }
@@ -477,7 +477,7 @@ namespace Inject
                             }
                             rOld = -1;
                             iTop2 = j;
-                            iSelectORi2 = i;
+                            iTop2Ring = i;
                         }
                     }
                     u += h;
@@ -485,25 +485,25 @@ namespace Inject
 
                 // If both sides last changed in the same ring, the next ring closes the gap; when
                 // iTop > iTop2 the span wraps across the seam and is collected in two pieces.
-                if (iTop2 != -1 && iTop != -1 && iSelectORi == iSelectORi2)
+                if (iTop2 != -1 && iTop != -1 && iTopRing == iTop2Ring)
                 {
-                    iSelectORi2 = iSelectORi2 + 1;
+                    iTop2Ring = iTop2Ring + 1;
                     if (iTop > iTop2)
                     {
                         for (int j = iTop; j < r + 1; j++)
                         {
-                            alConnection[iSpline].Add(iSelectORi2 * (r + 1) + j);
+                            alConnection[iSpline].Add(iTop2Ring * (r + 1) + j);
                         }
                         for (int j = 0; j <= iTop2; j++)
                         {
-                            alConnection[iSpline].Add(iSelectORi2 * (r + 1) + j);
+                            alConnection[iSpline].Add(iTop2Ring * (r + 1) + j);
                         }
                     }
                     else
                     {
                         for (int j = iTop; j <= iTop2; j++)
                         {
-                            alConnection[iSpline].Add(iSelectORi2 * (r + 1) + j);
+                            alConnection[iSpline].Add(iTop2Ring * (r + 1) + j);
                         }
                     }
                 }
@@ -629,11 +629,11 @@ namespace Inject
                         // distance from the centre gives the angle at which the wall reaches the
                         // twin through acos(dist / radius).
                         Vector3? vIntersectionPoint2 = MathHelper.lineHitsPlane(vC, vNormGrad, twinGrad, vCTwin);
-                        float iDist = Vector3.Distance(vC, vIntersectionPoint2.Value);
-                        float fphi = (float) Math.Acos((double)(iDist / fHeight));
+                        float fDist = Vector3.Distance(vC, vIntersectionPoint2.Value);
+                        float fphi = (float)Math.Acos(fDist / fHeight);
 
                         // acos would be NaN above 1; beyond the radius the angle is forced to 0.
-                        if (iDist > fHeight)
+                        if (fDist > fHeight)
                         {
                             fphi = 0;
                         }
@@ -654,8 +654,8 @@ namespace Inject
                         
                         // The texture angle is mirrored to match the clockwise order in which
                         // rings were built.
-                        fphi = (float)(Math.PI * 2.0) - fphi;
-                        m_aConnectionVerticesB[iSpline][i2].TexCoord = new Vector3(uConn * (m_iParts - 2) / TEX_U_FACTOR, fphi / ((float)Math.PI * 2.0f) * r / TEX_V_FACTOR, -1.0f);
+                        fphi = MathHelper.TwoPi - fphi;
+                        m_aConnectionVerticesB[iSpline][i2].TexCoord = new Vector3(uConn * (m_iParts - 2) / TEX_U_FACTOR, fphi / MathHelper.TwoPi * r / TEX_V_FACTOR, -1.0f);
                         
                         // Recorded steps: fan from this middle vertex over the edge vertices it
                         // spans, ending with a triangle to the next middle vertex.
@@ -753,10 +753,10 @@ namespace Inject
 
                         Vector3? vIntersectionPoint2 = MathHelper.lineHitsPlane(vC, vNormGrad, twinGrad, vCTwin);
 
-                        float iDist = Vector3.Distance(vC, vIntersectionPoint2.Value);
-                        float fphi = (float)Math.Acos((double)(iDist / fHeight));
+                        float fDist = Vector3.Distance(vC, vIntersectionPoint2.Value);
+                        float fphi = (float)Math.Acos(fDist / fHeight);
 
-                        if (iDist > fHeight)
+                        if (fDist > fHeight)
                         {
                             fphi = 0;
                         }
@@ -768,7 +768,7 @@ namespace Inject
                         }
                         else
                         {
-                            fphi = (2*(float)Math.PI) - fphi;
+                            fphi = MathHelper.TwoPi - fphi;
                             vTangent = vTangent * (-1);
                         }
 
@@ -780,8 +780,8 @@ namespace Inject
                         
                         m_aConnectionVerticesT[iSpline][i2].Tangent = m_aVeinParts[iSpline].getGradient(uConn);
                         m_aConnectionVerticesT[iSpline][i2].Tangent.Normalize();
-                        fphi = (float)(Math.PI * 2.0) - fphi;
-                        m_aConnectionVerticesT[iSpline][i2].TexCoord = new Vector3(uConn * (m_iParts - 2) / TEX_U_FACTOR, fphi / ((float)Math.PI * 2.0f) * r / TEX_V_FACTOR, -1.0f);
+                        fphi = MathHelper.TwoPi - fphi;
+                        m_aConnectionVerticesT[iSpline][i2].TexCoord = new Vector3(uConn * (m_iParts - 2) / TEX_U_FACTOR, fphi / MathHelper.TwoPi * r / TEX_V_FACTOR, -1.0f);
 
                         if (k < alConnection2U[iSpline].Count - 1)
                         {
@@ -881,13 +881,13 @@ namespace Inject
                 Vector3 vNormGrad = vC - vCros1;
 
                 Vector3? vIntersectionPoint2 = MathHelper.lineHitsPlane(vC, vNormGrad, twinGrad, vCTwin);
-                float iDist = Vector3.Distance(vC, vIntersectionPoint2.Value);
-                float fphi = (float)Math.Acos((double)(iDist / h));
-                if (iDist < h)
+                float fDist = Vector3.Distance(vC, vIntersectionPoint2.Value);
+                float fphi = (float)Math.Acos(fDist / h);
+                if (fDist < h)
                 {
                     uLower = uMiddle;
                 }
-                if (iDist > h)
+                if (fDist > h)
                 {
                     uUpper = uMiddle;
                 }
@@ -909,9 +909,9 @@ namespace Inject
             // These debug line vertices are filled but never drawn.
             VertexPositionColor[] vertices = new VertexPositionColor[2];
 
-            float tttt;
+            float fU;
 
-            Vector4 test = GetNumericalSplineCenter(m_game.testPlayer.getSpline(), m_game.testPlayer.getPos(), out tttt);
+            Vector4 test = GetNumericalSplineCenter(m_game.testPlayer.getSpline(), m_game.testPlayer.getPos(), out fU);
 
             Vector3 test2 = new Vector3(test.X, test.Y, test.Z);
             vertices[0].Position = test2;
@@ -1026,7 +1026,7 @@ namespace Inject
             float fNow = m_game.EntityManager.Player.getAngle();
             float fNegatedAngle = fNow + (float)Math.PI;
             // The opposite angle is kept in (-2*pi, 0].
-            if (fNegatedAngle > 0) fNegatedAngle -= (float)(Math.PI * 2);
+            if (fNegatedAngle > 0) fNegatedAngle -= MathHelper.TwoPi;
             vCamDir.Normalize();
 
             float fViewAngle = (float)(Math.PI / 3);
@@ -1089,10 +1089,10 @@ namespace Inject
                     vEnd = v.GetSplinePosition(1.0f, fNegatedAngle) - vCam;
                     vStart.Normalize();
                     vEnd.Normalize();
-                    float v4 = Vector3.Dot(vStart, vEnd);
+                    float fCos = Vector3.Dot(vStart, vEnd);
                     // fGeoAngle is half the angle the opening spans from the camera; Min guards
                     // acos against dot products just above 1.
-                    fGeoAngle = Math.Max(0f, ((float)Math.Acos((float)Math.Min(v4, 1))) / 2);
+                    fGeoAngle = Math.Max(0f, ((float)Math.Acos(Math.Min(fCos, 1))) / 2);
                 }
                 // A father stays visible while the centre of its far opening lies in front of the
                 // camera and inside the cone widened by the opening's size.
@@ -1113,7 +1113,7 @@ namespace Inject
                     // The cone is re-aimed at this opening and narrowed to its angular width, so
                     // deeper parts must be visible through it.
                     vCamDir = vCamToCenter;
-                    fViewAngle = ((float)Math.Acos((double)Vector3.Dot(vStart, vEnd))) / 2;
+                    fViewAngle = ((float)Math.Acos(Vector3.Dot(vStart, vEnd))) / 2;
                 }
                 //rückwärts wird nicht weiter gezeichnet
                 else
@@ -1141,8 +1141,8 @@ namespace Inject
                     vEnd = v.GetSplinePosition(0.0f, fNegatedAngle) - vCam;
                     vStart.Normalize();
                     vEnd.Normalize();
-                    float v4 = Vector3.Dot(vStart, vEnd);
-                    fGeoAngle = Math.Max(0f, ((float)Math.Acos((float)Math.Min(v4, 1))) / 2);
+                    float fCos = Vector3.Dot(vStart, vEnd);
+                    fGeoAngle = Math.Max(0f, ((float)Math.Acos(Math.Min(fCos, 1))) / 2);
                 }
                 vCamToCenter = v.getP1() - vCam;
                 vCamToCenter.Normalize();
@@ -1156,7 +1156,7 @@ namespace Inject
                     vStart.Normalize();
                     vEnd.Normalize();
                     vCamDir = vCamToCenter;
-                    fViewAngle = ((float)Math.Acos((double)Vector3.Dot(vStart, vEnd))) / 2;
+                    fViewAngle = ((float)Math.Acos(Vector3.Dot(vStart, vEnd))) / 2;
                     for (int i = 0; i < v.Children.Count; i++)
                     {
                         sCheck.Push(new StackCheckVisibility() { p = v.Children[i], fView = fViewAngle, vDir = vCamDir });
@@ -1378,13 +1378,13 @@ namespace Inject
         public void SetVertexTexCoordByID(VeinPart p, float u, float a, float fTexZ)
         {
             // The angle runs clockwise: a = 0 maps to the last column and a = 2*pi to column 0.
-            int iCircle = (int)((1 - (a / (float)(2 * Math.PI))) * (m_iRounds - 1));
+            int iCircle = (int)((1 - (a / MathHelper.TwoPi)) * (m_iRounds - 1));
 
             int iRow = (int)(u * (m_iParts - 2)) * (m_iRounds);
 
             int iMarkedFin = 0;
             int iMarkedFinOppSpline = 0;
-            bool bDobldle = false;
+            bool bDouble = false;
 
             int iPosInArray = iRow + iCircle;
 
@@ -1403,8 +1403,8 @@ namespace Inject
             // vertex is marked too to avoid a visible seam.
             if (iRow == 0)
             {
-                iMarkedFin = (int)(1 * (m_iParts - 1) - 0) * (m_iRounds);
-                bDobldle = true;
+                iMarkedFin = (m_iParts - 1) * m_iRounds;
+                bDouble = true;
                 iMarkedFinOppSpline = p.getFatherID();
                 if (iMarkedFinOppSpline > -1)
                 {
@@ -1416,7 +1416,7 @@ namespace Inject
             // Likewise the last ring coincides with the first ring of child 0.
             if ((int)(u * (m_iParts - 1)) >= m_iParts - 1 && p.Children.Count > 0)
             {
-                bDobldle = true;
+                bDouble = true;
                 iMarkedFin = 0;
                 iMarkedFinOppSpline = p.Children[0].getID();
                 if (iMarkedFinOppSpline > -1)
@@ -1433,7 +1433,7 @@ namespace Inject
                 tempArray[0] = this.m_aVeinVertices[iSplineID][iRow];
                 m_avbVein[iSplineID].SetData<VeinVertex>(VeinVertex.SizeInBytes * (iRow), tempArray, 0, 1, VeinVertex.SizeInBytes);
                 //if end of vein
-                if (bDobldle && iMarkedFinOppSpline > -1)
+                if (bDouble && iMarkedFinOppSpline > -1)
                 {
                     this.m_aVeinVertices[iMarkedFinOppSpline][iMarkedFin].TexCoord.Z = fTexZ;
                     tempArray[0] = this.m_aVeinVertices[iMarkedFinOppSpline][iMarkedFin];
@@ -1446,7 +1446,7 @@ namespace Inject
                 tempArray[0] = this.m_aVeinVertices[iSplineID][iRow + m_iRounds - 1];
                 m_avbVein[iSplineID].SetData<VeinVertex>(VeinVertex.SizeInBytes * (iRow + m_iRounds - 1), tempArray, 0, 1, VeinVertex.SizeInBytes);
                 //if end of vein
-                if (bDobldle && iMarkedFinOppSpline > -1)
+                if (bDouble && iMarkedFinOppSpline > -1)
                 {
                     this.m_aVeinVertices[iMarkedFinOppSpline][iMarkedFin + m_iRounds - 1].TexCoord.Z = fTexZ;
                     tempArray[0] = this.m_aVeinVertices[iMarkedFinOppSpline][iMarkedFin + m_iRounds - 1];

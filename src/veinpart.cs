@@ -288,8 +288,8 @@ namespace Inject
                     Vector3 vDir = this.getGradient(b);
                     vDir.Normalize();
 
-                    Vector3 p1i = GetExactSplinePosition(b, (float)Math.PI / 2f);
-                    Vector3 p1o = GetExactSplinePosition(a, (float)Math.PI / 2f);
+                    Vector3 p1i = GetExactSplinePosition(b, MathHelper.PiOver2);
+                    Vector3 p1o = GetExactSplinePosition(a, MathHelper.PiOver2);
                     Vector3 p2i = GetExactSplinePosition(b, (float)Math.PI * 1.5f);
                     Vector3 p2o = GetExactSplinePosition(a, (float)Math.PI * 1.5f);
 
@@ -350,7 +350,7 @@ namespace Inject
                         m_aCones[i - 1].fTheta = theta;
                         // The cone test only needs cos² of the half-angle, since the quadratic in
                         // the line intersections uses (dir·axis)² against cos²·|dist|².
-                        m_aCones[i - 1].fCosThetaSqr = (float)(Vector3.Dot(vDiror, vDiri) * Vector3.Dot(vDiror, vDiri));
+                        m_aCones[i - 1].fCosThetaSqr = Vector3.Dot(vDiror, vDiri) * Vector3.Dot(vDiror, vDiri);
 
                         Vector3 grad = getGradient(b);
                         grad.Normalize();
@@ -397,7 +397,7 @@ namespace Inject
                             vStart = m_avNumRep[i - 1] + vDiror * dist;
                         }
 
-                        m_aCones[i - 1].fCosThetaSqrSmall = (float)(Vector3.Dot(vDiror, vDiri) * Vector3.Dot(vDiror, vDiri));
+                        m_aCones[i - 1].fCosThetaSqrSmall = Vector3.Dot(vDiror, vDiri) * Vector3.Dot(vDiror, vDiri);
                         m_aCones[i - 1].vStartSmall = vStart;
                     }
                     else
@@ -812,14 +812,14 @@ namespace Inject
 
             if (theta >= (Math.PI / 2.0))
             {
-                theta -= (float)(Math.PI / 2.0);
+                theta -= MathHelper.PiOver2;
             }
 
             float _target = a;
             // Wraps a into [0, 2π] with a single step, so values more than one turn out of range
             // stay out of range.
-            if (_target < 0.0f) _target += (float)(Math.PI * 2);
-            if (_target > (Math.PI * 2)) _target -= (float)(Math.PI * 2);
+            if (_target < 0.0f) _target += MathHelper.TwoPi;
+            if (_target > (Math.PI * 2)) _target -= MathHelper.TwoPi;
 
             if (_target < (Math.PI / 2.0) ||
                 _target > (Math.PI * (3.0 / 2.0)))
@@ -1470,17 +1470,16 @@ namespace Inject
 
                         if (vT2ndClosest != null)
                         {
-                            float vClosestLenghtSqr = (vPos - vClosest.Value).Length();
-                            float vT2ndClosestLenghtSqr = (vPos - vT2ndClosest.Value).Length();
+                            float fClosestDist = (vPos - vClosest.Value).Length();
+                            float fT2ndClosestDist = (vPos - vT2ndClosest.Value).Length();
 
-                            lenghtCur = (float)Math.Max(vClosestLenghtSqr, vT2ndClosestLenghtSqr);
+                            lenghtCur = Math.Max(fClosestDist, fT2ndClosestDist);
                         }
                         else           //Kurve, die ohne hit endet
                         {
                             if (cur.Twins[0].Children.Count > 0)       //Kurve endet mit Gabelung
                             {                                
-                                float fixDist = (vPos - vClosest.Value).Length();
-                                lenghtCur = fixDist;
+                                lenghtCur = (vPos - vClosest.Value).Length();
 
                                 if (cur.Twins[0].Children.Count > 0)
                                 {
@@ -1680,17 +1679,16 @@ namespace Inject
                         if (vT2ndClosest != null)
                         {
 
-                            float vClosestDist = (vPos - vClosest.Value).Length();
-                            float vT2ndClosestDist = (vPos - vT2ndClosest.Value).Length();
+                            float fClosestDist = (vPos - vClosest.Value).Length();
+                            float fT2ndClosestDist = (vPos - vT2ndClosest.Value).Length();
 
-                            lenghtCur = (float)Math.Max(vClosestDist, vT2ndClosestDist);
+                            lenghtCur = Math.Max(fClosestDist, fT2ndClosestDist);
                         }
                         else            //Kurve, die ohne hit endet, aber nicht von meiner Spline ist => vielleicht in den Zwilling gesprungen => zurück
                         {
                             if (cur.Twins[0].Children.Count > 0)       //Kurve endet mit Gabelung
                             {
-                                float fixDist = (vPos - vClosest.Value).Length();
-                                lenghtCur = fixDist;
+                                lenghtCur = (vPos - vClosest.Value).Length();
 
                                 if (cur.Twins[0].Children.Count > 0)
                                 {
