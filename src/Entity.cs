@@ -320,9 +320,9 @@ namespace Inject
 
                 case EntityState.Chewing:
                     // One full sine cycle over CHEWTIME, so the model pulses once while chewing.
-                    float iSin = (float)Math.Sin((float)m_iStateTimer / (float)CHEWTIME * Math.PI * 2);
-                    m_vScaleModifier.X = iSin / 7.0f;
-                    m_vScaleModifier.Y = iSin / 5.0f;
+                    float fSin = (float)Math.Sin((float)m_iStateTimer / (float)CHEWTIME * Math.PI * 2);
+                    m_vScaleModifier.X = fSin / 7.0f;
+                    m_vScaleModifier.Y = fSin / 5.0f;
 
                     if ( m_iStateTimer < 0 )
                     {
@@ -482,8 +482,8 @@ namespace Inject
             m_a += a*2*(float)Math.PI/(2*m_veinMan.getHeight(m_iSpline, m_u)*(float)Math.PI) * gameTime.ElapsedGameTime.Milliseconds/1000.0f;
             // Keeps the angle in [0, 2π). The % operator keeps the sign, so negative values need
             // the extra wrap.
-            m_a %= 2 * (float)Math.PI;
-            if (m_a < 0) m_a += 2*(float)Math.PI;
+            m_a %= MathHelper.TwoPi;
+            if (m_a < 0) m_a += MathHelper.TwoPi;
         }
 
         /// <summary>
@@ -501,8 +501,8 @@ namespace Inject
             m_u += m_fMoveU;
             m_a += m_fMoveA;
 
-            m_a %= 2 * (float)Math.PI;
-            if (m_a < 0) m_a += 2 * (float)Math.PI;
+            m_a %= MathHelper.TwoPi;
+            if (m_a < 0) m_a += MathHelper.TwoPi;
                 
             // Speed decays only in frames without an Accelerate call. The factor is 0.01^dt: after
             // one second 1% of the speed is left, and a 16 ms frame keeps about 93%.
@@ -686,7 +686,7 @@ namespace Inject
                             }
                             else if ( fCosDir > 0 && m_a > Math.PI )
                             {
-                                newAngle =(float)(2*Math.PI) - newAngle;
+                                newAngle = MathHelper.TwoPi - newAngle;
                             }
 
                             if ( m_a > Math.PI)
@@ -736,7 +736,7 @@ namespace Inject
                     // in [0, 2π).
                     float winkel = (float)Math.Acos(Vector3.Dot(upUp, search));
                     if (m_a > Math.PI)
-                        winkel = 2 * (float)Math.PI - winkel;
+                        winkel = MathHelper.TwoPi - winkel;
 
                     // Stores the old up vector and position so Update can blend them toward the
                     // new spline.
@@ -1185,7 +1185,7 @@ namespace Inject
         {
             Vector2 dir = new Vector2(this.m_a - pusher.getAngle(), this.m_u - pusher.getU());
             dir.Y *= 20;
-            dir.X *= m_veinPart.getHeight(m_u) / (2 * (float)Math.PI);
+            dir.X *= m_veinPart.getHeight(m_u) / MathHelper.TwoPi;
 
             dir.Normalize();
             m_fVelA += dir.X * fPower / m_veinPart.getHeight(m_u) * 2 * (float)Math.PI;

@@ -871,7 +871,7 @@ namespace Inject
             #endregion
             m_spriteBatch.Draw(Tex.slimeBarGnd, new Vector2(100, 50), Color.White);
             m_spriteBatch.Draw(Tex.slimeBarBar, new Vector2(100, 50), new Rectangle(0, 0, (int)(236 * Player.SlimePercentage + 20), 64), Color.White, 0, new Vector2(0, 0), 1.0f, SpriteEffects.None, 0);
-            float hpVis = 512 - (int)((float)(512) * Player.HpPercentage);
+            float hpVis = 512 - (int)(512 * Player.HpPercentage);
             m_spriteBatch.Draw(Tex.hpGnd, new Vector2(0, 0), Color.White);
             m_spriteBatch.Draw(Tex.hpBar, new Vector2(0, 0+hpVis), new Rectangle(0, (int)hpVis, 128, (int)(512 - hpVis)), Color.White, 0, new Vector2(0, 0), 1.0f, SpriteEffects.None, 0);
 

@@ -213,8 +213,7 @@ namespace Inject
                 vResult = vEnd;
                 fDist = Vector3.Distance(vPos, vEnd);
             }
-            Vector4 vRet = new Vector4(vResult, fDist);
-            return vRet;
+            return new Vector4(vResult, fDist);
         }
 
 

@@ -612,7 +612,7 @@ namespace Inject
             Vector3? hitPos = p.LineIntersectionMax(ref m_vHighPos, ref m_vTargetPos, fMaxmimum, bReverse, bSmall);
             if (hitPos != null)
             {
-                return (float)((Vector3)hitPos - m_vHighPos).Length();
+                return ((Vector3)hitPos - m_vHighPos).Length();
             }
 
             return -1f;

@@ -26,8 +26,8 @@ namespace Inject
         /// Pitch is clamped 0.2 rad short of straight up or down, so the view never lines up with
         /// the up vector.
         /// </summary>
-        private const float YROTATIONTOP = (float)Math.PI / 2f - 0.2f;
-        private const float YROTATIONBOTTOM = -(float)Math.PI / 2f + 0.2f;
+        private const float YROTATIONTOP = MathHelper.PiOver2 - 0.2f;
+        private const float YROTATIONBOTTOM = -MathHelper.PiOver2 + 0.2f;
 
         private GSGame m_game;
         private Entity m_entity;
@@ -199,7 +199,7 @@ namespace Inject
                 m_vGradient = m_vOldGradient * fOldTransition + veinGradient * fTransition;
                 m_vUp = m_vOldUp * fOldTransition + veinUp * fTransition;
                 m_vSide = m_vOldSide * fOldTransition + veinSide * fTransition;
-                m_vEntityHighPos = m_vOldPos * ((float)(1f-((float)m_iPosInterpTimer/(float)POSITIONINTERPOLATIONTIME))) 
+                m_vEntityHighPos = m_vOldPos * (1f-((float)m_iPosInterpTimer/(float)POSITIONINTERPOLATIONTIME)) 
                     + veinHighPos * ((float)m_iPosInterpTimer/(float)POSITIONINTERPOLATIONTIME);
 
 
@@ -308,7 +308,7 @@ namespace Inject
                         if (yaw < 0f)
                         {
                             // Keeps yaw in [0, 2π) to match the range used by Rotate.
-                            yaw = 2 * (float)Math.PI + yaw;
+                            yaw = MathHelper.TwoPi + yaw;
                         }
 
 
@@ -487,7 +487,7 @@ namespace Inject
             float yaw = (float)Math.Atan2(fVxDotN, Vector3.Dot(m_vSide, camToTarget)) - MathHelper.PiOver2;
             if (yaw < 0)
             {
-                yaw = 2 * (float)Math.PI + yaw;
+                yaw = MathHelper.TwoPi + yaw;
             }
             float pitch = (float)Math.Asin(Vector3.Dot(m_vUp, camToTarget));
 

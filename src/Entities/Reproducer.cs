@@ -106,7 +106,7 @@ namespace Inject.Entities
             }
 
             // Acceleration swings between 0 and 0.02 in time with the animation timer.
-            m_fAcc = 0.01f + (float)Math.Sin((double)m_fAnimationTimer * 1f) * 0.01f;
+            m_fAcc = 0.01f + (float)Math.Sin(m_fAnimationTimer * 1f) * 0.01f;
 
             // Looks at the target only within 9 units; squared distances avoid a square root.
             if(Vector3.DistanceSquared(m_vHighPos, m_target.HighPos) <= 9f * 9f)

@@ -228,7 +228,7 @@ namespace Inject.Lasers
 
         public override void Update(GameTime gameTime)
         {
-            Entity temp, temp2;
+            Entity hitEntity, homingTarget;
             Vector3 v;
             float touch;
 
@@ -247,28 +247,28 @@ namespace Inject.Lasers
                     {
                         m_aProjectiles[i].vPosition += m_aProjectiles[i].vDirection * m_aProjectiles[i].fSpeed * (float)gameTime.ElapsedGameTime.TotalSeconds;
                         
-                        temp = null;
-                        temp2 = null;
+                        hitEntity = null;
+                        homingTarget = null;
 
                         // Each recorded spline is tested in turn. The first hit stops the loop.
                         for (int j = 0; j < m_aProjectiles[i].iSplineNum; j++)
                         {
-                            temp = m_entityMan.TestForCollision(m_veinMan.GetVeinPart(m_aProjectiles[i].aiTraveledSplines[j]), ref m_aProjectiles[i].vPosition);
+                            hitEntity = m_entityMan.TestForCollision(m_veinMan.GetVeinPart(m_aProjectiles[i].aiTraveledSplines[j]), ref m_aProjectiles[i].vPosition);
                             if (m_aProjectiles[i].bHoming)
                             {
                                 m_particleMan.AddParticle(m_aProjectiles[i].vPosition, Vector3.Zero, 300, new Color(128, 128, 255));
                                 if (m_aProjectiles[i].entTarget == null)
                                 {
-                                    temp2 = m_entityMan.GetNearestEntity(m_veinMan.GetVeinPart(m_aProjectiles[i].aiTraveledSplines[j]), ref m_aProjectiles[i].vPosition);
+                                    homingTarget = m_entityMan.GetNearestEntity(m_veinMan.GetVeinPart(m_aProjectiles[i].aiTraveledSplines[j]), ref m_aProjectiles[i].vPosition);
                                 }
                                 else
                                 {
-                                    temp2 = m_aProjectiles[i].entTarget;
+                                    homingTarget = m_aProjectiles[i].entTarget;
 
                                 }
-                                if (temp2 != null)
+                                if (homingTarget != null)
                                 {
-                                    v = temp2.HighPos - m_aProjectiles[i].vPosition;
+                                    v = homingTarget.HighPos - m_aProjectiles[i].vPosition;
                                     touch = v.LengthSquared();
                                     v.Normalize();
                                     // Blends the current direction toward the target, weighted by
@@ -280,9 +280,9 @@ namespace Inject.Lasers
                                     // A homing shot counts as touching its target once it is
                                     // inside the target's squared size, even without a spline
                                     // collision.
-                                    if (touch <= temp2.SizeSqr)
+                                    if (touch <= homingTarget.SizeSqr)
                                     {
-                                        temp = temp2;
+                                        hitEntity = homingTarget;
                                     }
                                 }
                             }
@@ -290,15 +290,15 @@ namespace Inject.Lasers
                             {
                                 m_particleMan.AddParticle(m_aProjectiles[i].vPosition, Vector3.Zero, 300, new Color(0, 255, 0));
                             }
-                            if (temp != null)
+                            if (hitEntity != null)
                             {
                                 // A sticky shot slows the entity and rides along with it at a
                                 // fixed offset, 0.8 of the hit offset.
                                 if (m_aProjectiles[i].fStickyTime > 0.0f)
                                 {
-                                    temp.AddSlowDownFactor(-0.1f);
-                                    m_aProjectiles[i].stickyOn = temp;
-                                    m_aProjectiles[i].vStickyNormal = (m_aProjectiles[i].vPosition - temp.HighPos) * 0.8f;
+                                    hitEntity.AddSlowDownFactor(-0.1f);
+                                    m_aProjectiles[i].stickyOn = hitEntity;
+                                    m_aProjectiles[i].vStickyNormal = (m_aProjectiles[i].vPosition - hitEntity.HighPos) * 0.8f;
                                 }
                                 else
                                 {   
@@ -309,7 +309,7 @@ namespace Inject.Lasers
                                         break;
                                     }
 
-                                    temp.Damage(3.0f);
+                                    hitEntity.Damage(3.0f);
                                     m_aProjectiles[i].bOn = false;
                                     RemoveLaser(m_aProjectiles[i].iLaserID);
                                 }
@@ -331,14 +331,13 @@ namespace Inject.Lasers
                         if (m_aProjectiles[i].stickyOn == null && 
                             m_aProjectiles[i].fStickyTime > 0.0f)
                         {
-                            temp = null;
-                            temp = m_entityMan.TestForCollision(m_aProjectiles[i].p, ref m_aProjectiles[i].vPosition);
+                            hitEntity = m_entityMan.TestForCollision(m_aProjectiles[i].p, ref m_aProjectiles[i].vPosition);
 
-                            if (temp != null)
+                            if (hitEntity != null)
                             {
-                                temp.AddSlowDownFactor(-0.1f);
-                                m_aProjectiles[i].stickyOn = temp;
-                                m_aProjectiles[i].vStickyNormal = (m_aProjectiles[i].vPosition - temp.HighPos) * 0.8f;
+                                hitEntity.AddSlowDownFactor(-0.1f);
+                                m_aProjectiles[i].stickyOn = hitEntity;
+                                m_aProjectiles[i].vStickyNormal = (m_aProjectiles[i].vPosition - hitEntity.HighPos) * 0.8f;
                             }
                         }
                     }

@@ -94,7 +94,7 @@ namespace Inject.Particles.Framework
                         {
                             m_apParticles[i].Position += m_apParticles[i].Velocity 
                                 * (float)gameTime.ElapsedGameTime.TotalSeconds / 10.0f;
-                            m_apParticles[i].Life += (int)gameTime.ElapsedGameTime.Milliseconds / 2;
+                            m_apParticles[i].Life += gameTime.ElapsedGameTime.Milliseconds / 2;
 
                             {
                                 Vector4 col = m_apParticles[i].Color.ToVector4();
@@ -109,7 +109,7 @@ namespace Inject.Particles.Framework
                                 * (float)gameTime.ElapsedGameTime.TotalSeconds * Math.Max(0.1f, m_apParticles[i].Life / 2500.0f);
                         }
 
-                        m_apParticles[i].Life -= (int)gameTime.ElapsedGameTime.Milliseconds;
+                        m_apParticles[i].Life -= gameTime.ElapsedGameTime.Milliseconds;
                         if (m_apParticles[i].Life <= 0)
                         {
                             m_apParticles[i].Color = Color.Black;
@@ -144,7 +144,7 @@ namespace Inject.Particles.Framework
                             m_apParticles[i].Position += m_apParticles[i].Velocity
                                 * (float)gameTime.ElapsedGameTime.TotalSeconds/10.0f;
 
-                            m_apParticles[i].Life += (int)gameTime.ElapsedGameTime.Milliseconds / 2;
+                            m_apParticles[i].Life += gameTime.ElapsedGameTime.Milliseconds / 2;
 
                             Vector4 col = m_apParticles[i].Color.ToVector4();
                             float life = m_apParticles[i].Life / 1300.0f;
@@ -157,7 +157,7 @@ namespace Inject.Particles.Framework
                                 * (float)gameTime.ElapsedGameTime.TotalSeconds * Math.Max(0.1f, m_apParticles[i].Life / 2500.0f);
                         }
 
-                        m_apParticles[i].Life -= (int)gameTime.ElapsedGameTime.Milliseconds;
+                        m_apParticles[i].Life -= gameTime.ElapsedGameTime.Milliseconds;
                         if (m_apParticles[i].Life <= 0)
                         {
                             m_apParticles[i].Color = Color.Black;
@@ -189,7 +189,7 @@ namespace Inject.Particles.Framework
                             m_apParticles[i].Position += m_apParticles[i].Velocity
                                 * (float)gameTime.ElapsedGameTime.TotalSeconds/10.0f;
 
-                            m_apParticles[i].Life += (int)gameTime.ElapsedGameTime.Milliseconds / 2;
+                            m_apParticles[i].Life += gameTime.ElapsedGameTime.Milliseconds / 2;
 
                             Vector4 col = m_apParticles[i].Color.ToVector4();
                             float life = m_apParticles[i].Life / 1300.0f;
@@ -202,7 +202,7 @@ namespace Inject.Particles.Framework
                                 * (float)gameTime.ElapsedGameTime.TotalSeconds * Math.Max(0.1f, m_apParticles[i].Life / 2500.0f);
                         }
 
-                        m_apParticles[i].Life -= (int)gameTime.ElapsedGameTime.Milliseconds;
+                        m_apParticles[i].Life -= gameTime.ElapsedGameTime.Milliseconds;
                         if (m_apParticles[i].Life <= 0)
                         {
                             m_apParticles[i].Color = Color.Black;
