@@ -50,11 +50,11 @@ namespace Inject
         }
         public override void Update(GameTime gameTime)
         {
-            KeyboardState cks = Keyboard.GetState();
-            GamePadState ctd = GamePad.GetState(PlayerIndex.One);
+            KeyboardState ks = Keyboard.GetState();
+            GamePadState gs = GamePad.GetState(PlayerIndex.One);
             // Skipping calls ChangeGameState, yet the rest of this Update still runs on the
             // credits object.
-            if (cks.IsKeyDown(Keys.Space) || ctd.Buttons.A == ButtonState.Pressed)
+            if (ks.IsKeyDown(Keys.Space) || gs.Buttons.A == ButtonState.Pressed)
             {
                 m_core.ChangeGameState(GameState.Menu);
             }

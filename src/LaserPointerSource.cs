@@ -69,17 +69,17 @@ namespace Inject
             {
                 // Beams are registered up front; an ID of -1 later means that beam's slot has been
                 // released.
-                m_aiPointersID[i] = m_game.LaserPointerManager.AddLaser(Vector3.Zero, Vector3.Zero, Vector3.Zero, 0.06f, new Color( (byte)0, (byte)255, (byte)0), 1.3f);
+                m_aiPointersID[i] = m_game.LaserPointerManager.AddLaser(Vector3.Zero, Vector3.Zero, Vector3.Zero, 0.06f, new Color(0, 255, 0), 1.3f);
                 m_avPointers[i].Position = Vector3.Zero;
-                m_avPointers[i].Color = new Color((byte)0, (byte)255, (byte)0);
+                m_avPointers[i].Color = new Color(0, 255, 0);
             }
 
             m_avPointers[iNumLasers].Position = Vector3.Zero;
-            m_avPointers[iNumLasers].Color = new Color((byte)0, (byte)255, (byte)0);
+            m_avPointers[iNumLasers].Color = new Color(0, 255, 0);
             m_avPointers[iNumLasers + 1].Position = Vector3.Zero;
-            m_avPointers[iNumLasers + 1].Color = new Color((byte)0, (byte)255, (byte)0);
+            m_avPointers[iNumLasers + 1].Color = new Color(0, 255, 0);
             m_avPointers[iNumLasers + 2].Position = Vector3.Zero;
-            m_avPointers[iNumLasers + 2].Color = new Color((byte)0, (byte)255, (byte)0);
+            m_avPointers[iNumLasers + 2].Color = new Color(0, 255, 0);
         }
 
         public void Draw(bool bShadowMapping)
@@ -197,7 +197,7 @@ namespace Inject
                     
                     if (m_aiPointersID[i] == -1)
                     {
-                        m_aiPointersID[i] = m_game.LaserPointerManager.AddLaser(m_vSource, vTarget, m_owner.Up, 0.06f, new Color( (byte)0, (byte)255, (byte)0), 1.3f);
+                        m_aiPointersID[i] = m_game.LaserPointerManager.AddLaser(m_vSource, vTarget, m_owner.Up, 0.06f, new Color(0, 255, 0), 1.3f);
                     }
                     else
                     {

@@ -44,10 +44,10 @@ namespace Inject
             // unguided shot along VecToTarget, scattered by a random unit vector times m_fScatter.
             if (m_owner.Target == null)
                 m_projMan.AddHomingProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.VecToTarget + MathHelper.RndVectorNorm() * m_fScatter, m_owner.Up, 1.2f, 0.3f,
-                    new Color((byte)0, (byte)0, (byte)128), 10f, 0f, null, m_owner);
+                    new Color(0, 0, 128), 10f, 0f, null, m_owner);
             else
                 m_projMan.AddHomingProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.VecToTarget + MathHelper.RndVectorNorm() * m_fScatter, m_owner.Up, 1.2f, 0.3f,
-                    new Color((byte)0, (byte)0, (byte)128), 10f, 0f, m_owner.Target, m_owner);
+                    new Color(0, 0, 128), 10f, 0f, m_owner.Target, m_owner);
             Snd.laserShot2.Play(0.2f);
         }
 

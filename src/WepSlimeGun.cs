@@ -38,19 +38,19 @@ namespace Inject
                 }
                 // Each projectile's direction gets a random unit vector scaled by 0.1 added, so
                 // the four shots spread a little.
-                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color((byte)0, (byte)255, (byte)0), 30f, 10f, m_owner);
-                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color((byte)0, (byte)255, (byte)0), 30f, 10f, m_owner);
-                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color((byte)0, (byte)255, (byte)0), 30f, 10f, m_owner);
-                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color((byte)0, (byte)255, (byte)0), 30f, 10f, m_owner);
+                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color(0, 255, 0), 30f, 10f, m_owner);
+                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color(0, 255, 0), 30f, 10f, m_owner);
+                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color(0, 255, 0), 30f, 10f, m_owner);
+                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color(0, 255, 0), 30f, 10f, m_owner);
                 // Shots are counted only while the player still has slime.
                 m_core.Game.HighScore.MLSlimeFired += 1;
             }
             else
             {
-                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color((byte)0, (byte)255, (byte)0), 30f, 10f, m_owner);
-                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color((byte)0, (byte)255, (byte)0), 30f, 10f, m_owner);
-                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color((byte)0, (byte)255, (byte)0), 30f, 10f, m_owner);
-                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color((byte)0, (byte)255, (byte)0), 30f, 10f, m_owner);
+                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color(0, 255, 0), 30f, 10f, m_owner);
+                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color(0, 255, 0), 30f, 10f, m_owner);
+                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color(0, 255, 0), 30f, 10f, m_owner);
+                m_projMan.AddSlimeProjectile(m_owner.getU(), m_owner.VeinPart, m_owner.GunPos, m_owner.LookDir + (MathHelper.RndVectorNorm() / 10f), 1, new Color(0, 255, 0), 30f, 10f, m_owner);
             }
         }
 

@@ -211,13 +211,9 @@ namespace Inject.Lasers
                         m_gooMan.AddParticle(ref vPosition, ref vDirection, (m_aProjectiles[i].fTravelTime / fSpeed + fStickyTime), i);
                     }
 
-                    float tempu, tempa;
                     // Stores the surface coordinates of the landing point so Update can mark that
                     // spot on the vein once the flight ends.
-                    p.LastHitVein.GetUAByCone(p.LastHitCone, ref vDestination, out tempu, out tempa);
-
-                    m_aProjectiles[i].u = tempu;
-                    m_aProjectiles[i].a = tempa;
+                    p.LastHitVein.GetUAByCone(p.LastHitCone, ref vDestination, out m_aProjectiles[i].u, out m_aProjectiles[i].a);
 
                     m_aProjectiles[i].stickyOn = null;
 
