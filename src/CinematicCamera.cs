@@ -52,7 +52,7 @@ namespace Inject
         
 
         //deprecated 
-        private void ExectuePath1(GameTime gameTime)
+        private void ExecutePath(GameTime gameTime)
         {
             // Dividing by the waypoint's InterpolationTime makes the timer reach 1 when that leg
             // is done; e.g. 0.5 s on a 2 s leg adds 0.25.

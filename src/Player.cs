@@ -605,11 +605,11 @@ namespace Inject
         }
 
         // Checks whether the player's view (to the orb) is being blocked by a cylinder.
-        public float findHit(VeinPart p, float fMaxmimum, bool bReverse, bool bSmall)
+        public float findHit(VeinPart p, float fMaximum, bool bReverse, bool bSmall)
         {
             // Tests the line from the player to m_vTargetPos against the part. The result is the
             // distance to the hit, or -1 if there is none.
-            Vector3? hitPos = p.LineIntersectionMax(ref m_vHighPos, ref m_vTargetPos, fMaxmimum, bReverse, bSmall);
+            Vector3? hitPos = p.LineIntersectionMax(ref m_vHighPos, ref m_vTargetPos, fMaximum, bReverse, bSmall);
             if (hitPos != null)
             {
                 return ((Vector3)hitPos - m_vHighPos).Length();

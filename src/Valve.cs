@@ -20,7 +20,7 @@ namespace Inject
         public int SrcID;
         public int SrcID2;
         public int PartnerID;
-        public int PartnerVavleID;
+        public int PartnerValveID;
 
     }
 }

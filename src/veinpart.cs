@@ -499,7 +499,7 @@ namespace Inject
 
         /// <summary>
         /// The returned index is the valve's position in this part's list. SlimeValve's
-        /// PartnerVavleID lookup takes that index.
+        /// PartnerValveID lookup takes that index.
         /// </summary>
         public int AddValve(float u, float fOpen, bool bSemipermeable, bool bIsSlime, VeinPart src, VeinPart partner, int valveID)
         {
@@ -521,7 +521,7 @@ namespace Inject
             // cross-section still catches points right at the wall.
             float fSize = getHeight(u)*getHeight(u) + 0.1f;
             Valve v = new Valve() { U = u, Pos = vPos, Normal = vNormal, SizeSqr = fSize, Open = fOpen, Semipermeable = bSemipermeable, IsSlime = bIsSlime,
-                                    SrcID = iSrc, SrcID2 = -1, PartnerID = iPartner, PartnerVavleID = valveID};
+                                    SrcID = iSrc, SrcID2 = -1, PartnerID = iPartner, PartnerValveID = valveID};
 
             m_aValves.Add(v);
 
@@ -562,7 +562,7 @@ namespace Inject
                 SrcID = iSrc,
                 SrcID2 = iSrc2,
                 PartnerID = iPartner,
-                PartnerVavleID = valveID
+                PartnerValveID = valveID
             };
 
             m_aValves.Add(v);
@@ -1361,7 +1361,7 @@ namespace Inject
             VeinPart cur = this;
 
             float dist;
-            float lenghtCur = 0;
+            float lengthCur = 0;
 
             Vector3 vUTan = getGradient(u);
             vUTan.Normalize();
@@ -1372,9 +1372,9 @@ namespace Inject
             // curved tube this can differ from where the ray actually goes.
             bool bForward = Vector3.Dot(vDir - vPos, vUTan) >= 0;
 
-            // lenghtCur turns non-zero once a hit is found, and that ends the walk. A hit at
+            // lengthCur turns non-zero once a hit is found, and that ends the walk. A hit at
             // distance exactly 0 keeps the loop going.
-            while (bForward && lenghtCur == 0)
+            while (bForward && lengthCur == 0)
             {
                 vClosest = cur.LineIntersection(ref vPos, ref vDir, out dist, false, bSmall);
                 if (bCheckEntities)
@@ -1384,7 +1384,7 @@ namespace Inject
                     // Erst mit den Entities überprüfen, weil die Vektoren auch auf der Kurve/ den Kurve-Teilen zu finden sind
                     if (entityHit != null)
                     {
-                        lenghtCur = (vPos - entityHit.Value).Length();
+                        lengthCur = (vPos - entityHit.Value).Length();
                         break;
                     }
                 }
@@ -1404,7 +1404,7 @@ namespace Inject
                             if (Vector3.DistanceSquared(vValvePos.Value, cur.Valves[i].Pos) < cur.Valves[i].SizeSqr &&
                                 fValveDist < dist && Vector3.Dot(vValvePos.Value - vPos, vDir - vPos) > 0)
                             {
-                                lenghtCur = fValveDist;
+                                lengthCur = fValveDist;
                                 break;
                             }
                         }
@@ -1412,7 +1412,7 @@ namespace Inject
                 }
 
                 // A valve hit ends the ray there, before the wall behind it.
-                if (lenghtCur != 0)
+                if (lengthCur != 0)
                     break;
 
                 if (iNumSplines < 10)
@@ -1445,7 +1445,7 @@ namespace Inject
                             {
                                 if (vT2ndClosest == null || Vector3.DistanceSquared(vPos, entityHit.Value) < Vector3.DistanceSquared(vPos, vT2ndClosest.Value))
                                 {
-                                    lenghtCur = (vPos - entityHit.Value).Length();
+                                    lengthCur = (vPos - entityHit.Value).Length();
                                     break;
                                 }
                             }
@@ -1461,7 +1461,7 @@ namespace Inject
                                 {
                                     if (Vector3.DistanceSquared(vValvePos.Value, sC.Valves[i].Pos) < sC.Valves[i].SizeSqr)
                                     {
-                                        lenghtCur = (vPos - vValvePos.Value).Length();
+                                        lengthCur = (vPos - vValvePos.Value).Length();
                                         break;
                                     }
                                 }
@@ -1473,13 +1473,13 @@ namespace Inject
                             float fClosestDist = (vPos - vClosest.Value).Length();
                             float fT2ndClosestDist = (vPos - vT2ndClosest.Value).Length();
 
-                            lenghtCur = Math.Max(fClosestDist, fT2ndClosestDist);
+                            lengthCur = Math.Max(fClosestDist, fT2ndClosestDist);
                         }
                         else           //Kurve, die ohne hit endet
                         {
                             if (cur.Twins[0].Children.Count > 0)       //Kurve endet mit Gabelung
                             {                                
-                                lenghtCur = (vPos - vClosest.Value).Length();
+                                lengthCur = (vPos - vClosest.Value).Length();
 
                                 if (cur.Twins[0].Children.Count > 0)
                                 {
@@ -1490,7 +1490,7 @@ namespace Inject
                                     // The ray follows the twin's first-child chain while each exit
                                     // is nearer than the current length. Hidden parts and leaves
                                     // stop it.
-                                    while ((chooseDist = cur2.LineIntersectionMaxDist(ref vPos, ref vDir, dist, false, bSmall)) < lenghtCur)
+                                    while ((chooseDist = cur2.LineIntersectionMaxDist(ref vPos, ref vDir, dist, false, bSmall)) < lengthCur)
                                     {
                                         if (bCheckEntities)
                                         {
@@ -1501,7 +1501,7 @@ namespace Inject
                                             {
                                                 if (chooseDist == -1 || Vector3.Distance(vPos, entityHit.Value) < chooseDist)
                                                 {
-                                                    lenghtCur = (vPos - entityHit.Value).Length();
+                                                    lengthCur = (vPos - entityHit.Value).Length();
                                                     break;
                                                 }
                                             }
@@ -1517,7 +1517,7 @@ namespace Inject
                                                 {
                                                     if (Vector3.DistanceSquared(vValvePos.Value, cur2.Valves[i].Pos) < cur2.Valves[i].SizeSqr)
                                                     {
-                                                        lenghtCur = (vPos - vValvePos.Value).Length();
+                                                        lengthCur = (vPos - vValvePos.Value).Length();
                                                         break;
                                                     }
                                                 }
@@ -1544,24 +1544,24 @@ namespace Inject
                                         }
                                     }
 
-                                    if (chooseDist <= lenghtCur)
+                                    if (chooseDist <= lengthCur)
                                         continue;
                                     else
                                     {
-                                        lenghtCur = chooseDist;
+                                        lengthCur = chooseDist;
                                         break;
                                     }
                                 }
                             }
                             else       //Kurve endet ohne hit in einem Spawn
                             {
-                                lenghtCur = (vPos - vClosest.Value).Length();                                
+                                lengthCur = (vPos - vClosest.Value).Length();                                
                             }
                         }
                     }
                     else //Spline endet ohne Children
                     {
-                        lenghtCur = (vPos - vClosest.Value).Length();                        
+                        lengthCur = (vPos - vClosest.Value).Length();                        
                     }
                     break;
                 }
@@ -1584,7 +1584,7 @@ namespace Inject
 
             // Backward walk, which mirrors the forward one. Pieces are tested in reverse order,
             // and the walk moves up through fathers until it reaches a root with FatherID -1.
-            while (!bForward && lenghtCur == 0)
+            while (!bForward && lengthCur == 0)
             {
                 if (iNumSplines < 10)
                 {
@@ -1602,7 +1602,7 @@ namespace Inject
                     {
                         if (vClosest == null || Vector3.DistanceSquared(vPos, entityHit.Value) < Vector3.DistanceSquared(vPos, vClosest.Value))
                         {
-                            lenghtCur = (vPos - entityHit.Value).Length();
+                            lengthCur = (vPos - entityHit.Value).Length();
                             break;
                         }
                     }
@@ -1620,14 +1620,14 @@ namespace Inject
                             if (Vector3.DistanceSquared(vValvePos.Value, cur.Valves[i].Pos) < cur.Valves[i].SizeSqr &&
                                 fValveDist < dist && Vector3.Dot(vValvePos.Value - vPos, vDir - vPos) > 0)
                             {
-                                lenghtCur = fValveDist;
+                                lengthCur = fValveDist;
                                 break;
                             }
                         }
                     }
                 }
 
-                if (lenghtCur != 0)
+                if (lengthCur != 0)
                     break;
 
                 if (vClosest.HasValue)
@@ -1653,7 +1653,7 @@ namespace Inject
                             {
                                 if (vT2ndClosest == null || Vector3.DistanceSquared(vPos, entityHit.Value) < Vector3.DistanceSquared(vPos, vT2ndClosest.Value))
                                 {
-                                    lenghtCur = (vPos - entityHit.Value).Length();
+                                    lengthCur = (vPos - entityHit.Value).Length();
                                     break;
                                 }
                             }
@@ -1669,7 +1669,7 @@ namespace Inject
                                 {
                                     if (Vector3.DistanceSquared(vValvePos.Value, sC.Valves[i].Pos) < sC.Valves[i].SizeSqr)
                                     {
-                                        lenghtCur = (vPos - vValvePos.Value).Length();
+                                        lengthCur = (vPos - vValvePos.Value).Length();
                                         break;
                                     }
                                 }
@@ -1682,13 +1682,13 @@ namespace Inject
                             float fClosestDist = (vPos - vClosest.Value).Length();
                             float fT2ndClosestDist = (vPos - vT2ndClosest.Value).Length();
 
-                            lenghtCur = Math.Max(fClosestDist, fT2ndClosestDist);
+                            lengthCur = Math.Max(fClosestDist, fT2ndClosestDist);
                         }
                         else            //Kurve, die ohne hit endet, aber nicht von meiner Spline ist => vielleicht in den Zwilling gesprungen => zurück
                         {
                             if (cur.Twins[0].Children.Count > 0)       //Kurve endet mit Gabelung
                             {
-                                lenghtCur = (vPos - vClosest.Value).Length();
+                                lengthCur = (vPos - vClosest.Value).Length();
 
                                 if (cur.Twins[0].Children.Count > 0)
                                 {
@@ -1696,7 +1696,7 @@ namespace Inject
 
                                     float chooseDist;
 
-                                    while ((chooseDist = cur2.LineIntersectionMaxDist(ref vPos, ref vDir, dist, true, bSmall)) < lenghtCur)
+                                    while ((chooseDist = cur2.LineIntersectionMaxDist(ref vPos, ref vDir, dist, true, bSmall)) < lengthCur)
                                     {
                                         if (bCheckEntities)
                                         {
@@ -1707,7 +1707,7 @@ namespace Inject
                                             {
                                                 if (chooseDist == -1 || Vector3.Distance(vPos, entityHit.Value) < chooseDist)
                                                 {
-                                                    lenghtCur = (vPos - entityHit.Value).Length();
+                                                    lengthCur = (vPos - entityHit.Value).Length();
                                                     break;
                                                 }
                                             }
@@ -1723,7 +1723,7 @@ namespace Inject
                                                 {
                                                     if (Vector3.DistanceSquared(vValvePos.Value, cur2.Valves[i].Pos) < cur2.Valves[i].SizeSqr)
                                                     {
-                                                        lenghtCur = (vPos - vValvePos.Value).Length();
+                                                        lengthCur = (vPos - vValvePos.Value).Length();
                                                         break;
                                                     }
                                                 }
@@ -1750,11 +1750,11 @@ namespace Inject
                                         }
                                     }
 
-                                    if (chooseDist <= lenghtCur)
+                                    if (chooseDist <= lengthCur)
                                         continue;
                                     else
                                     {
-                                        lenghtCur = chooseDist;
+                                        lengthCur = chooseDist;
                                         // Only the backward path moves cur to the child it
                                         // reached, so LastHitVein then refers to that part.
                                         cur = cur2;
@@ -1764,13 +1764,13 @@ namespace Inject
                             }
                             else       //Kurve endet ohne hit in einem Spawn
                             {
-                                lenghtCur = (vPos - vClosest.Value).Length();
+                                lengthCur = (vPos - vClosest.Value).Length();
                             }
                         }
                     }
                     else //Spline endet ohne Children
                     {
-                        lenghtCur = (vPos - vClosest.Value).Length();                        
+                        lengthCur = (vPos - vClosest.Value).Length();                        
                     }
                     break;
                 }
@@ -1794,7 +1794,7 @@ namespace Inject
             // they started on.
             m_iLastHitCone = cur.LastHitCone;
             m_lastHitVein = cur;
-            return lenghtCur;
+            return lengthCur;
         }
 
         /// <summary>
@@ -1885,7 +1885,7 @@ namespace Inject
 
                             if (m_aValves[i].SrcID2 == -1 || m_core.Game.VeinManager.GetVeinPart(m_aValves[i].SrcID2).Valves[0].Open <= 0)
                             {
-                                m_core.Game.VeinManager.GetVeinPart(m_aValves[i].PartnerID).Valves[m_aValves[i].PartnerVavleID].Open = 1;
+                                m_core.Game.VeinManager.GetVeinPart(m_aValves[i].PartnerID).Valves[m_aValves[i].PartnerValveID].Open = 1;
 
                                 Snd.open.Play();
                             }
