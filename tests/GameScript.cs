@@ -80,6 +80,13 @@ namespace Inject.Tests
             return all[entities.Spawn(eType, player.getSpline(), u, player.getAngle(), true)];
         }
 
+        /// <summary>Hits a part's valves with slime at vPos, iTimes over.</summary>
+        public static void Slime(VeinManager veins, int iPart, Microsoft.Xna.Framework.Vector3 vPos, int iTimes)
+        {
+            for (int i = 0; i < iTimes; i++)
+                veins.SlimeValve(iPart, ref vPos);
+        }
+
         /// <summary>The screens that `show` printed, one string each.</summary>
         public static string[] Screens(string output)
         {

@@ -8,12 +8,6 @@ namespace Inject.Tests
     /// </summary>
     public class LevelRuleTests
     {
-        private static void Slime(VeinManager veins, int iPart, Vector3 vPos, int iTimes)
-        {
-            for (int i = 0; i < iTimes; i++)
-                veins.SlimeValve(iPart, ref vPos);
-        }
-
         [Fact]
         public void SlimeValvesCloseAfterAThousandHitsAndOpenTheirPartnerOnlyWhenBothSourcesAreShut()
         {
@@ -22,18 +16,18 @@ namespace Inject.Tests
                 VeinManager veins = core.Game.VeinManager;
                 Valve valve = veins.GetVeinPart(46).Valves[0];
                 // Slime more than 2 units past the valve does not reach it.
-                Slime(veins, 46, valve.Pos + valve.Normal * 3, 1100);
+                GameScript.Slime(veins, 46, valve.Pos + valve.Normal * 3, 1100);
                 Assert.Equal(1f, valve.Open);
 
-                Slime(veins, 46, valve.Pos, 999);
+                GameScript.Slime(veins, 46, valve.Pos, 999);
                 Assert.False(veins.IsValveClosed(1));
-                Slime(veins, 46, valve.Pos - valve.Normal * 5, 2);
+                GameScript.Slime(veins, 46, valve.Pos - valve.Normal * 5, 2);
                 Assert.True(veins.IsValveClosed(1));
                 Assert.Equal(46, veins.GetVeinPart(46).getFather().BlockedExit);
                 // The heart's door waits for the other side vein too.
                 Assert.Equal(0f, veins.GetVeinPart(31).Valves[0].Open);
 
-                Slime(veins, 49, veins.GetVeinPart(49).Valves[0].Pos, 1001);
+                GameScript.Slime(veins, 49, veins.GetVeinPart(49).Valves[0].Pos, 1001);
                 Assert.True(veins.IsValveClosed(2));
                 Assert.Equal(1f, veins.GetVeinPart(31).Valves[0].Open);
             });
@@ -61,7 +55,7 @@ namespace Inject.Tests
                     case 2:
                         player.Spline = 9;
                         player.setU(0.2f);
-                        Slime(core.Game.VeinManager, 7, core.Game.VeinManager.GetVeinPart(7).Valves[0].Pos, 1001);
+                        GameScript.Slime(core.Game.VeinManager, 7, core.Game.VeinManager.GetVeinPart(7).Valves[0].Pos, 1001);
                         break;
                 }
             });

@@ -17,13 +17,6 @@ namespace Inject.Tests
         }
 
         /// <summary>Slime landing on the valve's own spot, as often as it takes to close it.</summary>
-        private static void SlimeShut(Core core, int iPart)
-        {
-            Vector3 vPos = core.Game.VeinManager.GetVeinPart(iPart).Valves[0].Pos;
-            for (int i = 0; i < 1001; i++)
-                core.Game.VeinManager.SlimeValve(iPart, ref vPos);
-        }
-
         [Fact]
         public void FirstObjectiveIsShownAtTheForkAndSlimingTheDeadEndValveCompletesIt()
         {
@@ -124,7 +117,7 @@ namespace Inject.Tests
                         Place(core, 9, 0f);
                         break;
                     case 1:
-                        SlimeShut(core, 7);
+                        GameScript.Slime(core.Game.VeinManager, 7, core.Game.VeinManager.GetVeinPart(7).Valves[0].Pos, 1001);
                         break;
                     case 2:
                         // Its messages have faded, which frees the objective texts' slots.
